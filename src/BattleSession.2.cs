@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 namespace SovereignStorm
 {public sealed partial class BattleSession:MonoBehaviour{
@@ -67,8 +68,8 @@ foreach(var u in RtsUnit.Active){var rs=u.GetComponentsInChildren<Renderer>();va
 float realStart=Time.realtimeSinceStartup;int framesStart=Time.frameCount;
 result.animationsAssigned=true;foreach(var u in RtsUnit.Active)result.animationsAssigned&=u.animator&&u.animator.runtimeAnimatorController&&u.animator.runtimeAnimatorController.animationClips.Length>=3;
 result.audioAssigned=rifle&&cannon&&command&&music&&combatMusic&&victoryMusic&&selectionSound&&deniedSound&&deployedSound&&defeatSound;
-var tank=allies.Find(u=>!(u.attack is InfantryRifleAttack));Vector3 tankStart=tank?tank.transform.position:Vector3.zero;if(tank)tank.MoveTo(tankStart-Vector3.forward*8,false);
-var unit=allies.Find(u=>u.attack is InfantryRifleAttack);Vector3 start=unit.transform.position;
+var tank=allies.Find(u=>u.vehicle);Vector3 tankStart=tank?tank.transform.position:Vector3.zero;if(tank)tank.MoveTo(tankStart-Vector3.forward*8,false);
+var unit=allies.Find(u=>!u.vehicle);Vector3 start=unit.transform.position;
 result.completeRoute=unit.MoveTo(new Vector3(48,4,68),false);float until=Time.time+23;
 // Time.deltaTime can be zero, which would divide by zero.
 while(Time.time<until){result.peakHeight=Mathf.Max(result.peakHeight,unit.transform.position.y);if(Time.deltaTime>0)result.minFps=Mathf.Min(result.minFps,1/Time.deltaTime);yield return null;}
@@ -192,4 +193,18 @@ for(int i=0;i<4;i++){Vector2 a=tacticalViewCorners[i],b=tacticalViewCorners[(i+1
 GUIUtility.RotateAroundPivot(Mathf.Atan2(edge.y,edge.x)*Mathf.Rad2Deg,a);GUI.DrawTexture(new Rect(a.x,a.y,edge.magnitude,1.5f),Texture2D.whiteTexture);GUI.matrix=savedMatrix;
 }GUI.color=savedColor;
 }
+public static bool OverTacticalPanel(Vector2 point)=>TacticalPanel.Contains(point);
+// World x maps across the field and world z up it, so north is at the top.
+Vector2 TacticalPoint(Vector3 world,Vector3 origin,Vector3 size)=>new Vector2(TacticalField.x+Mathf.Clamp01((world.x-origin.x)/size.x)*TacticalField.width,TacticalField.yMax-Mathf.Clamp01((world.z-origin.z)/size.z)*TacticalField.height);
+void DrawTacticalOverview(){
+var terrain=Terrain.activeTerrain;RefreshTacticalRelief(terrain);
+GUI.color=new Color(.025f,.045f,.065f,.95f);GUI.DrawTexture(TacticalPanel,Texture2D.whiteTexture);GUI.color=Color.white;
+GUI.skin.label.fontSize=15;GUI.Label(new Rect(TacticalPanel.x+10,TacticalPanel.y+6,TacticalPanel.width-20,28),"TACTICAL MAP");GUI.skin.label.fontSize=17;
+if(!terrain||!tacticalRelief)return;GUI.DrawTexture(TacticalField,tacticalRelief);
+Vector3 origin=terrain.transform.position,size=terrain.terrainData.size;Camera view=Camera.main;if(!view)return;DrawTacticalView(view,origin,size);
+// A left-click in the field jumps the RTS camera to that point. The pointer is mapped onto the
+// 1600-wide canvas with y from the top, as the panel is laid out.
+var mouse=Mouse.current;var rts=view.GetComponent<RtsCamera>();if(mouse==null||!rts||!mouse.leftButton.wasPressedThisFrame)return;
+float s=Screen.width/1600f;Vector2 p=mouse.position.ReadValue();p=new Vector2(p.x/s,(Screen.height-p.y)/s);if(!TacticalField.Contains(p))return;
+rts.SetView(origin+new Vector3((p.x-TacticalField.x)/TacticalField.width*size.x,0,(TacticalField.yMax-p.y)/TacticalField.height*size.z),rts.distance);}
 } }

@@ -8,9 +8,9 @@ namespace SovereignStorm{
    foreach(var u in RtsUnit.Active){u.AutoEngage=false;u.Stop();}
    string dir=Application.dataPath+"/../QA/effects-v6";Directory.CreateDirectory(dir);
    var r=new EffectsReport{assetsAssigned=destructionMaterial&&destructionMaterial.mainTexture&&destructionSound};
-   var victim=RtsUnit.Active.First(u=>u.faction==1&&u.type=="Panther");
-   var survivor=RtsUnit.Active.First(u=>u.faction==0&&u.type=="Rifle");
-   var infantry=RtsUnit.Active.First(u=>u.faction==0&&u.type=="Rifle");
+   var victim=RtsUnit.Active.First(u=>!u.playerControlled&&u.vehicle);
+   var survivor=RtsUnit.Active.First(u=>u.playerControlled&&!u.vehicle);
+   var infantry=RtsUnit.Active.First(u=>u.playerControlled&&!u.vehicle);
    // The RTS camera is disabled so it cannot override the staged view.
    Camera camera=Camera.main;camera.GetComponent<RtsCamera>().enabled=false;
    var center=victim.visualRoot.position;var rotation=Quaternion.Euler(44,35,0);
@@ -72,8 +72,8 @@ namespace SovereignStorm{
   IEnumerator ReviewGroundMarks(){
    yield return new WaitForSeconds(1);
    foreach(var unit in RtsUnit.Active){unit.AutoEngage=false;unit.Stop();}
-   var infantry=RtsUnit.Active.First(u=>u.faction==0&&u.type=="Rifle");
-   var tank=RtsUnit.Active.First(u=>u.faction==0&&u.type=="Tank");
+   var infantry=RtsUnit.Active.First(u=>u.playerControlled&&!u.vehicle);
+   var tank=RtsUnit.Active.First(u=>u.playerControlled&&u.vehicle);
    // The single & runs both placements even if the first one fails.
    bool placed=PlaceForTest(infantry,new Vector3(46,0,29))&PlaceForTest(tank,new Vector3(50,0,29));
    yield return null;
@@ -107,8 +107,8 @@ namespace SovereignStorm{
    var pipeline=UnityEngine.Rendering.GraphicsSettings.currentRenderPipeline as
     UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset;
    r.antialiasingConfigured=pipeline!=null&&pipeline.msaaSampleCount==4&&Camera.main.allowMSAA;
-   var units=new[]{RtsUnit.Active.First(u=>u.faction==0&&u.type=="Rifle"),
-    RtsUnit.Active.First(u=>u.faction==1&&u.type=="Rifle")};
+   var units=new[]{RtsUnit.Active.First(u=>u.playerControlled&&!u.vehicle),
+    RtsUnit.Active.First(u=>!u.playerControlled&&!u.vehicle)};
    for(int i=0;i<2;i++){
     // Units start at x=40 and x=45 and run 22 units toward +z. Travel counts from z=25.
     units[i].Agent.Warp(new Vector3(40+i*5,0,25));
@@ -288,6 +288,68 @@ namespace SovereignStorm{
    director.enabled=false;Destroy(go);AudioListener.pause=false;
    Time.timeScale=1;AudioListener.volume=oldVolume;
    string dir=Application.dataPath+"/../QA/music-v18";Directory.CreateDirectory(dir);
+   File.WriteAllText(dir+"/results.json",JsonUtility.ToJson(r,true));
+   Application.Quit();
+  }
+  IEnumerator CombatAudioChecks(){
+   yield return new WaitForSeconds(1);
+   foreach(var u in RtsUnit.Active){u.AutoEngage=false;u.Stop();}
+   float oldVolume=AudioListener.volume;AudioListener.volume=1;
+   // The meter sits beside the scene's listener so it samples the real output mix.
+   var listener=FindObjectsByType<AudioListener>(FindObjectsSortMode.None).FirstOrDefault();
+   var meter=(listener?listener.gameObject:gameObject).AddComponent<ListenerMixMeter>();
+   var r=new CombatAudioReport();
+   var voices=GetComponentsInChildren<AudioSource>().Where(s=>s.name.StartsWith("Pooled gunfire")).ToArray();
+   r.fixedPool=voices.Length==CombatAudio.Capacity&&CombatSound.Allocated==CombatAudio.Capacity;
+   r.spatialConfiguration=voices.All(s=>s.spatialBlend>.5f&&s.dopplerLevel==0&&s.rolloffMode==AudioRolloffMode.Logarithmic
+    &&s.minDistance==8&&s.maxDistance==90&&!s.loop&&!s.playOnAwake);
+   r.uiSourceSeparate=sfx&&!voices.Contains(sfx)&&sfx.spatialBlend==0;
+   var rifleAt=new Vector3(30,2,30);var cannonAt=new Vector3(60,2,40);
+   r.riflePlaysAtSource=CombatSound.Play(false,rifleAt)&&voices.Any(s=>s.isPlaying&&s.clip==rifle&&s.transform.position==rifleAt);
+   r.cannonPlaysAtSource=CombatSound.Play(true,cannonAt)&&voices.Any(s=>s.isPlaying&&s.clip==cannon&&s.transform.position==cannonAt);
+   yield return null;
+   // Voices already sounding must keep their clip and playhead through the burst.
+   var sounding=voices.Where(s=>s.isPlaying).Select(s=>(source:s,clip:s.clip,time:s.time)).ToArray();
+   int played=CombatSound.Played,dropped=CombatSound.Dropped;
+   for(int i=0;i<200;i++)CombatSound.Play(i%5==0,rifleAt+Vector3.right*(i%10));
+   r.acceptedBurst=CombatSound.Played-played;r.droppedBurst=CombatSound.Dropped-dropped;
+   r.poolBounded=CombatSound.ActiveVoices<=CombatAudio.Capacity&&r.acceptedBurst==CombatAudio.Capacity-sounding.Length
+    &&r.acceptedBurst+r.droppedBurst==200;
+   r.overflowDropsWithoutSteal=r.droppedBurst>0&&sounding.All(k=>k.source.isPlaying&&k.source.clip==k.clip&&k.source.time>=k.time);
+   // 0.65 is the summed gunfire cap that CombatAudio mixes to.
+   r.gunfireHeadroomBounded=CombatSound.ActiveVolumeSum<=.651f;
+   yield return new WaitForSeconds(.3f);
+   r.gunfireHeadroomBounded&=CombatSound.ActiveVolumeSum<=.651f;
+   // Every tail must end on its own within the longest clip.
+   yield return new WaitForSeconds(Mathf.Max(rifle?rifle.length:0,cannon?cannon.length:0)+.3f);
+   r.tailsFinish=CombatSound.ActiveVoices==0;
+   CombatSound.Play(true,cannonAt);var voice=voices.FirstOrDefault(s=>s.isPlaying);yield return null;
+   // A realtime wait, because scaled waits never finish while paused.
+   Pause();float clock=voice?voice.time:0;yield return new WaitForSecondsRealtime(.3f);
+   r.pauseFreezesVoice=voice&&Paused&&voice.isPlaying&&Mathf.Abs(voice.time-clock)<.001f;
+   r.pauseRejectsNewShots=!CombatSound.Play(false,rifleAt);
+   Pause();
+   SetMuted(true,false);clock=voice?voice.time:0;yield return new WaitForSeconds(.2f);
+   r.muteKeepsSilentTransport=voice&&Muted&&AudioListener.volume==0&&voice.isPlaying&&voice.time>clock;
+   SetMuted(false,false);
+   CombatSound.Play(false,rifleAt);CombatSound.enabled=false;
+   r.disableStopsAndRejects=CombatSound.ActiveVoices==0&&!CombatSound.Play(false,rifleAt);
+   CombatSound.enabled=true;
+   r.reenableWorks=CombatSound.Play(false,rifleAt)&&CombatSound.ActiveVoices==1;
+   // Configure again must keep the same 24 sources rather than adding more.
+   CombatSound.Configure(rifle,cannon);
+   r.reconfigureReusesPool=CombatSound.Allocated==CombatAudio.Capacity&&CombatSound.ActiveVoices==0
+    &&GetComponentsInChildren<AudioSource>().Where(s=>s.name.StartsWith("Pooled gunfire")).SequenceEqual(voices);
+   CombatSound.Configure(null,null);
+   r.missingClipsSilent=!CombatSound.Play(false,rifleAt)&&!CombatSound.Play(true,cannonAt)&&CombatSound.ActiveVoices==0;
+   CombatSound.Configure(rifle,cannon);
+   r.engineMeterFrames=meter.Frames;r.engineSampledPeak=meter.Peak;r.engineSampledRms=meter.SampledRms;
+   r.engineSampledValues=meter.SampledValues;r.engineNearFullScale=meter.NearFullScale;
+   r.engineMixMeasured=meter.Frames>0&&meter.SampledValues>0&&meter.Finite;
+   // Headroom means no sampled value reached near full scale.
+   r.engineSampledHeadroom=r.engineMixMeasured&&meter.Peak<.98f&&meter.NearFullScale==0;
+   Destroy(meter);AudioListener.volume=oldVolume;
+   string dir=Application.dataPath+"/../QA/combat-audio";Directory.CreateDirectory(dir);
    File.WriteAllText(dir+"/results.json",JsonUtility.ToJson(r,true));
    Application.Quit();
   }

@@ -7,6 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.UI;
 
 namespace SovereignStorm
@@ -175,6 +176,144 @@ public sealed partial class BattleSession : MonoBehaviour
         result.queueCancelPreventsSpawn = RtsUnit.Active.Count == beforeCount;
         // Yielding the nested coroutine runs every command-input check before this one finishes.
         yield return CommandInputChecks(result);
+    }
+
+    /// <summary>
+    /// Drives the real keyboard and mouse handlers through a QA-owned pair of devices. Events are
+    /// processed manually by QaInputPump, and the update mode is restored at the end.
+    /// </summary>
+    IEnumerator CommandInputChecks(QaResult result)
+    {
+        InputSettings.UpdateMode mode = InputSystem.settings.updateMode;
+        InputSystem.settings.updateMode = InputSettings.UpdateMode.ProcessEventsManually;
+        QaInputPump pump = gameObject.AddComponent<QaInputPump>();
+        pump.keyboard = InputSystem.AddDevice<Keyboard>();
+        pump.mouse = InputSystem.AddDevice<Mouse>();
+        Vector2 centre = new Vector2(Screen.width * .5f, Screen.height * .5f);
+        InputSystem.QueueStateEvent(pump.mouse, new MouseState { position = centre });
+        RtsCamera view = Camera.main.GetComponent<RtsCamera>();
+        foreach (RtsUnit u in RtsUnit.Active) { u.AutoEngage = false; u.Stop(); }
+        List<RtsUnit> team = new List<RtsUnit>();
+        foreach (RtsUnit u in RtsUnit.Active) if (u.playerControlled) team.Add(u);
+        yield return null;
+
+        orders.InspectStructure(null);
+        yield return Keys(pump, Key.LeftCtrl, Key.A);
+        result.keyboardSelectAll = team.Count > 0 && orders.selected.Count == team.Count;
+        yield return Keys(pump);
+
+        orders.MoveFormation(team[0].transform.position + Vector3.forward * 6f);
+        yield return Keys(pump, Key.H);
+        result.keyboardHold = orders.selected.Count > 0 && orders.selected.TrueForAll(u => u.CurrentOrder == RtsUnit.OrderMode.Hold && !u.HasDestination);
+        yield return Keys(pump);
+
+        // The camera is centred on open ground ahead of the team, so the click at the screen
+        // centre lands on the terrain.
+        Vector3 ground = team[0].transform.position + Vector3.forward * 8f;
+        view.SetView(ground, 30f);
+        yield return Keys(pump, Key.F);
+        bool armed = orders.AttackMoveArmed;
+        yield return Keys(pump);
+        yield return Click(pump, centre, false);
+        result.attackMoveClick = armed && !orders.AttackMoveArmed && orders.selected.Count > 0
+            && orders.selected.TrueForAll(u => u.CurrentOrder == RtsUnit.OrderMode.AttackMove);
+        foreach (RtsUnit u in team) u.Stop();
+
+        // A plain click picks one unit, a shift-click on a second adds it, and a shift-click on
+        // the first removes it again.
+        RtsUnit first = team[0], second = team.Count > 1 ? team[1] : null;
+        Vector2 firstPoint = Vector2.zero, secondPoint = Vector2.zero;
+        if (second)
+        {
+            view.SetView((first.transform.position + second.transform.position) * .5f, 24f);
+            yield return null;
+            firstPoint = Camera.main.WorldToScreenPoint(first.GetComponentInChildren<Collider>().bounds.center);
+            secondPoint = Camera.main.WorldToScreenPoint(second.GetComponentInChildren<Collider>().bounds.center);
+            yield return Click(pump, firstPoint, false);
+            bool single = orders.selected.Count == 1 && orders.selected.Contains(first);
+            yield return Click(pump, secondPoint, true);
+            result.shiftClickAddsUnit = single && orders.selected.Count == 2 && orders.selected.Contains(second);
+            yield return Click(pump, firstPoint, true);
+            result.shiftClickRemovesUnit = result.shiftClickAddsUnit && orders.selected.Count == 1 && orders.selected.Contains(second);
+        }
+
+        // A press on the ground released over the top bar must keep the selection.
+        int kept = orders.selected.Count;
+        InputSystem.QueueStateEvent(pump.mouse, new MouseState { position = centre }.WithButton(MouseButton.Left));
+        yield return null;
+        InputSystem.QueueStateEvent(pump.mouse, new MouseState { position = new Vector2(Screen.width * .2f, Screen.height - 20f) });
+        yield return null;
+        result.hudReleasePreservesSelection = kept > 0 && orders.selected.Count == kept;
+
+        yield return Keys(pump, Key.M);
+        bool muted = Muted;
+        yield return Keys(pump);
+        yield return Keys(pump, Key.M);
+        result.muteKeyboard = muted && !Muted;
+        yield return Keys(pump);
+
+        yield return Keys(pump, Key.B);
+        bool opened = Base && Base.PanelOpen;
+        yield return Keys(pump);
+        yield return Keys(pump, Key.B);
+        result.buildUiToggle = opened && !Base.PanelOpen;
+        yield return Keys(pump);
+
+        // Pan with a key for half a second, then click the centre of the tactical field. The
+        // focus must land on the map centre and hold there.
+        view.SetView(new Vector3(30, 0, 30), 40f);
+        Vector3 panStart = view.focus;
+        InputSystem.QueueStateEvent(pump.keyboard, new KeyboardState(Key.RightArrow));
+        yield return new WaitForSecondsRealtime(.5f);
+        bool panned = (view.focus - panStart).magnitude > 1f;
+        yield return Keys(pump);
+        float scale = Screen.width / 1600f;
+        Vector2 mapCentre = new Vector2(TacticalField.center.x * scale, Screen.height - TacticalField.center.y * scale);
+        yield return Click(pump, mapCentre, false);
+        Vector3 landed = view.focus;
+        yield return new WaitForSecondsRealtime(.3f);
+        Vector3 terrainCentre = Terrain.activeTerrain.transform.position + Terrain.activeTerrain.terrainData.size * .5f;
+        result.cameraRecenterStopsInertia = panned && Vector3.ProjectOnPlane(landed - terrainCentre, Vector3.up).magnitude < 2f
+            && Vector3.Distance(landed, view.focus) < .01f;
+
+        // With the battle marked finished, a right-click on open ground must leave every order
+        // as it was.
+        orders.SelectAll();
+        view.SetView(ground, 30f);
+        yield return null;
+        victory = true;
+        yield return Click(pump, centre, false, true);
+        result.finishedMissionRejectsOrders = Finished && orders.selected.Count > 0 && orders.selected.TrueForAll(u => u.CurrentOrder == RtsUnit.OrderMode.Hold && !u.HasDestination);
+        victory = false;
+
+        InputSystem.RemoveDevice(pump.keyboard);
+        InputSystem.RemoveDevice(pump.mouse);
+        Destroy(pump);
+        InputSystem.settings.updateMode = mode;
+        yield return null;
+    }
+
+    /// <summary>
+    /// Holds exactly these keys for one frame. With no keys it releases everything.
+    /// </summary>
+    IEnumerator Keys(QaInputPump pump, params Key[] keys)
+    {
+        InputSystem.QueueStateEvent(pump.keyboard, new KeyboardState(keys));
+        yield return null;
+    }
+
+    /// <summary>
+    /// Presses and releases one mouse button at a screen point, optionally with shift held.
+    /// </summary>
+    IEnumerator Click(QaInputPump pump, Vector2 point, bool shift, bool right = false)
+    {
+        InputSystem.QueueStateEvent(pump.keyboard, shift ? new KeyboardState(Key.LeftShift) : new KeyboardState());
+        InputSystem.QueueStateEvent(pump.mouse, new MouseState { position = point }.WithButton(right ? MouseButton.Right : MouseButton.Left));
+        yield return null;
+        InputSystem.QueueStateEvent(pump.mouse, new MouseState { position = point });
+        yield return null;
+        InputSystem.QueueStateEvent(pump.keyboard, new KeyboardState());
+        yield return null;
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace SovereignStorm
     public sealed partial class BattleSession : MonoBehaviour
     {
         // Verifies the v11 enemy front: economy, power, production, army cap and raids.
-        IEnumerator Enemy()
+        IEnumerator EnemyChecks()
         {
             // Waits before reading any state so the units, structures and director are set up
             // before the first checks.
@@ -22,13 +22,13 @@ namespace SovereignStorm
             // are being measured.
             foreach (var u in RtsUnit.Active) { u.AutoEngage = false; u.Stop(); }
             var slot = 0;
-            foreach (var u in RtsUnit.Active.Where(u => u.faction == "usa"))
+            foreach (var u in RtsUnit.Active.Where(u => u.playerControlled))
                 PlaceForTest(u, new Vector3(10 + slot++ % 6 * 4, 0, 8 + slot / 6 * 4));
-            var left = MissionStructure.Active.First(s => s.localPlayer);
-            var right = MissionStructure.Active.First(s => !s.localPlayer);
+            var left = MissionStructure.Active.First(s => s.PlayerOwned);
+            var right = MissionStructure.Active.First(s => !s.PlayerOwned);
             var beforePosition = left.transform.position;
-            // Requires exactly two russia structures, with both of the chosen bases alive.
-            report.separateEnemyBases = MissionStructure.Active.Count(s => s.faction == "russia") == 2 && left.Alive && right.Alive;
+            // Requires exactly two enemy structures, with both of the chosen bases alive.
+            report.separateEnemyBases = MissionStructure.Active.Count(s => !s.PlayerOwned) == 2 && left.Alive && right.Alive;
             report.logisticsConfigured = director && director.ActiveForRun && director.Online && director.prefabs.Length == 2 && director.prefabs.All(p => p);
             report.structureMaterialsValid = MissionStructure.Active.All(s => s.material && s.material.GetColor("_EmissionColor").maxColorComponent > 0 && s.material.renderQueue == (int)RenderQueue.AlphaTest);
             var block = new MaterialPropertyBlock();
@@ -81,7 +81,7 @@ namespace SovereignStorm
             report.powerRestoresTraining = director.Spawned == spawnedBeforeOutage + 1;
             yield return new WaitForSeconds(0.3f);
 
-            var rigUnit = RtsUnit.Active.FirstOrDefault(u => u.faction == "russia");
+            var rigUnit = RtsUnit.Active.FirstOrDefault(u => !u.playerControlled);
             report.deployedEnemyRig = rigUnit && !rigUnit.playerControlled && rigUnit.animator &&
                 rigUnit.animator.runtimeAnimatorController && rigUnit.GetComponentsInChildren<SkinnedMeshRenderer>().Any(r => r.sharedMesh);
             var capacity = director.maximumArmy;
@@ -123,13 +123,13 @@ namespace SovereignStorm
             while (Time.time < deadline && director.RaidsIssued == 0) yield return null;
             yield return new WaitForSeconds(0.03f);
             report.raiders = director.LastRaid.Count;
-            report.raidsUseAttackMove = director.RaidsIssued > 0 && report.raiders > 0 && director.LastRaid.All(u => u.AttackMove);
-            report.retainedDefenders = RtsUnit.Active.Count(u => u.faction == "usa" && !u.playerControlled);
-            // At least two usa units that the player does not control must still be standing to
+            report.raidsUseAttackMove = director.RaidsIssued > 0 && report.raiders > 0 && director.LastRaid.All(u => u.CurrentOrder == RtsUnit.OrderMode.AttackMove);
+            report.retainedDefenders = RtsUnit.Active.Count(u => !u.playerControlled && !director.LastRaid.Contains(u));
+            // At least two enemy units that the raid left behind must still be standing to
             // defend.
             report.defendersRemain = report.retainedDefenders >= 2;
-            // Raids must not have put any usa unit into attack-move.
-            report.playerOrdersUntouched = RtsUnit.Active.Where(u => u.faction == "usa").All(u => !u.AttackMove);
+            // Raids must not have put any player unit into attack-move.
+            report.playerOrdersUntouched = RtsUnit.Active.Where(u => u.playerControlled).All(u => u.CurrentOrder != RtsUnit.OrderMode.AttackMove);
             report.alertAssigned = director.raidAlert && director.raidAlert.length > 0.1f && director.raidAlert.length < 4;
             report.alertPlayed = director.AlertPlaying;
             // Skipped when the raid is empty, which avoids dividing by zero when averaging the
@@ -145,7 +145,7 @@ namespace SovereignStorm
             yield return new WaitForSeconds(0.2f);
             // Works on a snapshot, because killing units may change RtsUnit.Active while it is
             // being iterated.
-            foreach (var unit in RtsUnit.Active.Where(u => u.faction == "usa").ToArray()) unit.ReceiveDamage(100000);
+            foreach (var unit in RtsUnit.Active.Where(u => u.playerControlled).ToArray()) unit.ReceiveDamage(100000);
             yield return new WaitForSeconds(0.2f);
             var issued = director.RaidsIssued;
             var counted = director.Spawned;
@@ -164,7 +164,7 @@ namespace SovereignStorm
 
         // Confirms that the visible hands remain on the visible weapon while firing, and that the
         // weapon layer leaves the running pose untouched.
-        System.Collections.IEnumerator Grip()
+        System.Collections.IEnumerator GripChecks()
         {
             yield return new WaitForSeconds(1);
             foreach (var u in RtsUnit.Active) { u.AutoEngage = false; u.Stop(); }
@@ -176,7 +176,7 @@ namespace SovereignStorm
             foreach (var friendly in new[] { true, false })
             {
                 var unit = RtsUnit.Active.First(u => u.playerControlled == friendly);
-                var target = RtsUnit.Active.First(t => t.faction != unit.faction);
+                var target = RtsUnit.Active.First(t => t.playerControlled != unit.playerControlled);
                 var nearby = 0;
                 foreach (var u in RtsUnit.Active.Where(x => x != unit && x != target))
                     PlaceForTest(u, new Vector3(10 + nearby++ % 6 * 4, 0, 8 + nearby / 6 * 5));

@@ -6,17 +6,11 @@ namespace SovereignStorm
     public sealed partial class BattleSession : MonoBehaviour
     {
         /// <summary>
-        /// JsonUtility writes only public fields of Serializable classes, so these fields set the
-        /// names and order in results.json.
-        /// </summary>
-        [System.Serializable] private sealed class RecoilReport { public System.Collections.Generic.List<RecoilUnitReport> units = new(); public bool allFourModels, allShotEventsAligned, allReturnToRest, allFreezePaused, noUncommandedKicks; }
-        [System.Serializable] private sealed class RecoilUnitReport { public string unit; public bool layerAssigned; public int shots, kicks; public float peakMetres; public bool actualShotsDamage, eachShotRecoil, returnsToRest, pauseFreezesRecoil, noExtraRecoil; public float maximumOnsetDelay, quietDrift; }
-        /// <summary>
         /// Runs four passes, USA and Russia, each with a light unit then a tank. Each pass counts
         /// weapon kicks against shots, checks that the weapon returns to rest and that pausing
         /// freezes it, then writes results.json and quits.
         /// </summary>
-        System.Collections.IEnumerator CaptureCombatRecoil()
+        System.Collections.IEnumerator RecoilChecks()
         {
             yield return new WaitForSeconds(1f);
             // Turn off auto-engage so the only shots fired are the commanded ones counted below.
@@ -28,8 +22,8 @@ namespace SovereignStorm
                 {
                     // First throws if a faction has no unit of that tier, which ends the whole
                     // capture.
-                    var u = RtsUnit.Active.First((RtsUnit unit) => unit.Faction == (friendly ? FactionId.USA : FactionId.Russia) && unit.Tier == (tank ? UnitTier.Tank : UnitTier.Light));
-                    var target = RtsUnit.Active.First((RtsUnit unit) => unit.Faction != (friendly ? FactionId.USA : FactionId.Russia));
+                    var u = RtsUnit.Active.First((RtsUnit unit) => unit.playerControlled == friendly && unit.vehicle == tank);
+                    var target = RtsUnit.Active.First((RtsUnit unit) => unit.playerControlled != friendly);
                     // The modulo reads file before ++file, so bystanders fill a grid. For example,
                     // file 2 lands at (18, 8), and file 5 already starts the next row at (30, 13).
                     int file = 0; foreach (var bystander in RtsUnit.Active.Where((RtsUnit unit) => unit != u && unit != target)) PlaceForTest(bystander, new Vector3(10 + file % 6 * 4, 0, 8 + (++file) / 6 * 5));
@@ -98,18 +92,17 @@ namespace SovereignStorm
             // capture finish before quitting.
             yield return new WaitForSeconds(.3f); Application.Quit();
         }
-        [System.Serializable] private sealed class StructureReport { public bool rifleDamagesEnemyStructure, friendlyFireRejected, protectedArchiveRejected, enemyRepairRejected, cannonDamagesFriendlyStructure, repairChargedOnce, repairHealsOverTime, insufficientCreditsRejectRepair, destroyedRepairStops, lostPowerStopsEconomy, selectionClearsOnDestruction, destroyedFootprintReopens, unitsCrossFormerFootprint, dynamicFootprintBlocks, pauseFreezesRepair, repairCompletes, constructionDestructionNoRefund, constructionJobCleared, damageDuringRepairPersists, wreckPoolBounded; public int repairCost, destructionCount; public float repairedHealth, postDamageRepairHealth, repairPauseDrift, finalWalkDistance; public int structureShots; }
-        System.Collections.IEnumerator CaptureStructures()
+        System.Collections.IEnumerator StructureChecks()
         {
             yield return new WaitForSeconds(1.5f);
             foreach (var stray in RtsUnit.Active) { stray.AutoEngage = false; stray.Stop(); }
             var report = new StructureReport();
             var directory = Application.dataPath + "/../QA/structures-v11"; Directory.CreateDirectory(directory);
-            var rifle = RtsUnit.Active.First((RtsUnit unit) => unit.Faction == FactionId.USA && unit.Tier == UnitTier.Light);
-            var enemyTank = RtsUnit.Active.First((RtsUnit unit) => unit.Faction == FactionId.Russia && unit.Tier == UnitTier.Tank);
-            var friendlyArchive = MissionStructure.Active.First((MissionStructure structure) => structure.kind == StructureKind.Archive && structure.Faction == FactionId.USA);
-            var powerPlant = MissionStructure.Active.First((MissionStructure structure) => structure.kind == StructureKind.PowerPlant);
-            var enemyArchive = MissionStructure.Active.First((MissionStructure structure) => structure.kind == StructureKind.Archive && structure.Faction == FactionId.Russia);
+            var rifle = RtsUnit.Active.First((RtsUnit unit) => unit.playerControlled && !unit.vehicle);
+            var enemyTank = RtsUnit.Active.First((RtsUnit unit) => !unit.playerControlled && unit.vehicle);
+            var friendlyArchive = MissionStructure.Active.First((MissionStructure structure) => structure.role.Contains("relay") && structure.PlayerOwned);
+            var powerPlant = MissionStructure.Active.First((MissionStructure structure) => structure.role.Contains("reactor"));
+            var enemyArchive = MissionStructure.Active.First((MissionStructure structure) => structure.role.Contains("relay") && !structure.PlayerOwned);
             // Same grid as the recoil pass, with rows 4 m apart starting at z 7.
             int index = 0; foreach (var unit in RtsUnit.Active.Where(unit => unit != rifle && unit != enemyTank)) PlaceForTest(unit, new Vector3(10 + index % 6 * 4, 0, 7 + (++index) / 6 * 4));
             // The rifle is 8.5 m along +x from the archive and faces -x toward it.

@@ -99,7 +99,7 @@ namespace SovereignStorm
             yield return new WaitForSeconds(2);
             // Auto-engage is disabled so only the scripted Attack calls below make the tank fire.
             foreach (RtsUnit u in RtsUnit.Active) { u.AutoEngage = false; u.Stop(); }
-            var tank = RtsUnit.Active.First(u => u.Tank); var enemy = RtsUnit.Active.First(u => !u.playerControlled);
+            var tank = RtsUnit.Active.First(u => u.vehicle); var enemy = RtsUnit.Active.First(u => !u.playerControlled);
             // Extra health keeps the target alive through both firing windows, so damage can be
             // measured twice.
             enemy.health = 1000;
@@ -180,7 +180,7 @@ namespace SovereignStorm
         /// <summary>QA-only proof that base placement, construction, income and production are wired together.</summary>
         IEnumerator BaseQualityChecks(QaResult result, RtsUnit walker)
         {
-            var depot = MissionStructure.Active.First(s => s.Character == MissionStructureCharacter.Depot);
+            var depot = MissionStructure.Active.First(s => s.role.Contains("depot"));
             int before = Credits;
             result.placementRejectsOverlap = !Base.Construct(1, depot.transform.position) && Credits == before;
             var terrain = Terrain.activeTerrain; var data = terrain.terrainData;
@@ -226,7 +226,7 @@ namespace SovereignStorm
             result.constructionCompleted = started && building && building.Complete && !Base.Building &&
                 building.GetComponent<NavMeshObstacle>().carving;
             result.constructionBlocksRoute = building && !walker.MoveTo(building.transform.position, false);
-            var reactors = MissionStructure.Active.Where(s => s.Character == MissionStructureCharacter.Reactor).ToArray();
+            var reactors = MissionStructure.Active.Where(s => s.role.Contains("reactor")).ToArray();
             foreach (var reactor in reactors) reactor.Complete = false;
             before = Credits;
             result.powerGatesProduction = !Base.Online && !Recruit(false) && Credits == before;

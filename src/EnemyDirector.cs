@@ -154,7 +154,7 @@ namespace SovereignStorm
         {
             // Only idle units are eligible. Vehicles go first, then units nearest the session
             // rally point.
-            var units = RtsUnit.Active.Where(u => !u.playerControlled && !u.HasCombatTarget && (u.CurrentOrder == RtsUnit.OrderMode.Auto || u.CurrentOrder == RtsUnit.OrderMode.Hold) && u.Agent && u.Agent.enabled && u.Agent.isOnNavMesh).OrderByDescending(u => u.vehicle).ThenBy(u => (u.transform.position - session.rally).sqrMagnitude).ToArray();
+            var units = RtsUnit.Active.Where(u => !u.playerControlled && !u.HasCombatTarget && (u.CurrentOrder == RtsUnit.OrderMode.Guard || u.CurrentOrder == RtsUnit.OrderMode.Hold) && u.Agent && u.Agent.enabled && u.Agent.isOnNavMesh).OrderByDescending(u => u.vehicle).ThenBy(u => (u.transform.position - session.rally).sqrMagnitude).ToArray();
             // At least two eligible units stay home and at most three are sent. With 4 eligible, 2
             // go. With 2 or fewer, no raid happens.
             int count = Mathf.Min(3, Mathf.Max(0, units.Length - 2));

@@ -17,6 +17,7 @@ namespace SovereignStorm
         public bool Repairing{get;private set;}
         public float RepairProgress{get;private set;}
         public bool Alive=>isActiveAndEnabled&&health>0;
+        public Material material{get{var own=GetComponentInChildren<Renderer>();return own?own.sharedMaterial:null;}}
         public string DisplayName=>role!=null&&role.Contains("reactor")?"Reactor":
             role!=null&&role.Contains("depot")?"Vehicle depot":"Command relay";
         public int ConstructionKind=>role!=null&&role.Contains("depot")?0:

@@ -23,6 +23,7 @@ namespace SovereignStorm
         public float TurretYaw { get; private set; }
         Quaternion turretRestInHeading;
         public Animator animator; public float walkCycleSpeed=1.09f, runCycleSpeed=3.33f, driveCycleSpeed=.95f;
+        public float gaitLoopSeconds=1f;
         public float turnDegreesPerSecond=240f, maxHealth=100f, health=100f, damage=9f, range=11f, fireInterval=.8f;
         Renderer[] healthRenderers; Transform healthHead;
         public bool Selected { get; private set; }
@@ -63,6 +64,7 @@ namespace SovereignStorm
             }
             else Debug.LogError("Unit has no navigable spawn: " + name);
             lastPosition = transform.position;
+            if (animator) animator.speed = 1f / gaitLoopSeconds;
             if (vehicle && visualRoot)
             {
                 foreach (var t in visualRoot.GetComponentsInChildren<Transform>())
