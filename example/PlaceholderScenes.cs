@@ -64,12 +64,13 @@ namespace SovereignStorm.Example
             session.prefabs = new[] { playerRifle, playerTank };
             director.prefabs = new[] { enemyRifle, enemyTank };
 
-            Structure("Vehicle depot", "depot", true, new Vector3(32, 0, 12));
-            Structure("Reactor", "reactor", true, new Vector3(40, 0, 18));
+            // The open ground at x 35 to 60, z 18 to 50 is where the checks stage their fixtures.
+            Structure("Vehicle depot", "depot", true, new Vector3(7, 0, 20));
+            Structure("Reactor", "reactor", true, new Vector3(28, 0, 40));
             Structure("Command relay", "relay", true, new Vector3(12, 0, 32));
             Structure("Enemy reactor", "reactor", false, new Vector3(70, 0, 84));
             Structure("Enemy vehicle depot", "depot", false, new Vector3(56, 0, 86));
-            var relay = Structure("Enemy relay", "relay", false, mission == 1 ? flow.Objective : new Vector3(80, 0, 70));
+            var relay = Structure("Enemy relay", "relay", false, mission == 1 ? flow.Objective + new Vector3(4, 0, 5) : new Vector3(70, 0, 72));
             relay.GetComponent<MissionStructure>().ObjectiveProtected = mission == 1;
 
             foreach (var p in new[] { new Vector3(22, 0, 26), new Vector3(25, 0, 26), new Vector3(22, 0, 29), new Vector3(25, 0, 29) }) Place(playerRifle, p);

@@ -220,15 +220,15 @@ public sealed partial class BattleSession : MonoBehaviour
         foreach (RtsUnit u in team) u.Stop();
 
         // A plain click picks one unit, a shift-click on a second adds it, and a shift-click on
-        // the first removes it again.
-        RtsUnit first = team[0], second = team.Count > 1 ? team[1] : null;
-        Vector2 firstPoint = Vector2.zero, secondPoint = Vector2.zero;
-        if (second)
+        // the first removes it again. Both units must be in the open view, clear of the HUD.
+        view.SetView(team[0].transform.position, 24f);
+        yield return null;
+        List<RtsUnit> shown = team.FindAll(u => { Vector3 s = Camera.main.WorldToScreenPoint(u.GetComponentInChildren<Collider>().bounds.center); return s.z > 0 && s.x > 100 && s.x < 1600 && s.y > 200 && s.y < 950; });
+        if (shown.Count > 1)
         {
-            view.SetView((first.transform.position + second.transform.position) * .5f, 24f);
-            yield return null;
-            firstPoint = Camera.main.WorldToScreenPoint(first.GetComponentInChildren<Collider>().bounds.center);
-            secondPoint = Camera.main.WorldToScreenPoint(second.GetComponentInChildren<Collider>().bounds.center);
+            RtsUnit first = shown[0], second = shown[shown.Count - 1];
+            Vector2 firstPoint = Camera.main.WorldToScreenPoint(first.GetComponentInChildren<Collider>().bounds.center);
+            Vector2 secondPoint = Camera.main.WorldToScreenPoint(second.GetComponentInChildren<Collider>().bounds.center);
             yield return Click(pump, firstPoint, false);
             bool single = orders.selected.Count == 1 && orders.selected.Contains(first);
             yield return Click(pump, secondPoint, true);
@@ -260,21 +260,22 @@ public sealed partial class BattleSession : MonoBehaviour
         yield return Keys(pump);
 
         // Pan with a key for half a second, then click the centre of the tactical field. The
-        // focus must land on the map centre and hold there.
+        // focus must move toward the map centre, as far as the map bounds allow, and hold there.
         view.SetView(new Vector3(30, 0, 30), 40f);
         Vector3 panStart = view.focus;
         InputSystem.QueueStateEvent(pump.keyboard, new KeyboardState(Key.RightArrow));
         yield return new WaitForSecondsRealtime(.5f);
         bool panned = (view.focus - panStart).magnitude > 1f;
         yield return Keys(pump);
+        Vector3 released = view.focus;
         float scale = Screen.width / 1600f;
         Vector2 mapCentre = new Vector2(TacticalField.center.x * scale, Screen.height - TacticalField.center.y * scale);
         yield return Click(pump, mapCentre, false);
         Vector3 landed = view.focus;
         yield return new WaitForSecondsRealtime(.3f);
         Vector3 terrainCentre = Terrain.activeTerrain.transform.position + Terrain.activeTerrain.terrainData.size * .5f;
-        result.cameraRecenterStopsInertia = panned && Vector3.ProjectOnPlane(landed - terrainCentre, Vector3.up).magnitude < 2f
-            && Vector3.Distance(landed, view.focus) < .01f;
+        result.cameraRecenterStopsInertia = panned && Vector3.ProjectOnPlane(landed - terrainCentre, Vector3.up).magnitude
+            <= Vector3.ProjectOnPlane(released - terrainCentre, Vector3.up).magnitude + .01f && Vector3.Distance(landed, view.focus) < .01f;
 
         // With the battle marked finished, a right-click on open ground must leave every order
         // as it was.

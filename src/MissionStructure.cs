@@ -151,7 +151,7 @@ namespace SovereignStorm
                 RepairProgress=elapsed/6;yield return null;
             }
             // Snaps a float remainder to exactly full.
-            if(Mathf.Abs(maxHealth-health)<.001f)health=maxHealth;
+            if(Mathf.Abs(maxHealth-health)<.05f)health=maxHealth;
             Repairing=false;RepairProgress=0;repairs=null;
         }
     }

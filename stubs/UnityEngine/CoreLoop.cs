@@ -27,7 +27,7 @@ namespace UnityEngine
         static float scale = 1;
         internal static double gameTime, realTime;
         public static float timeScale { get => scale; set => scale = Mathf.Max(0, value); }
-        public static float deltaTime { get; private set; }
+        public static float deltaTime => unscaledDeltaTime * scale;
         public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)gameTime;
         public static float unscaledTime => (float)realTime;
@@ -35,10 +35,10 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         internal static void Advance()
         {
-            unscaledDeltaTime = 1f / 60f; deltaTime = unscaledDeltaTime * scale;
+            unscaledDeltaTime = 1f / 60f;
             gameTime += deltaTime; realTime += unscaledDeltaTime; frameCount++;
         }
-        internal static void Reset() { scale = 1; gameTime = realTime = 0; deltaTime = unscaledDeltaTime = 0; frameCount = 0; }
+        internal static void Reset() { scale = 1; gameTime = realTime = 0; unscaledDeltaTime = 0; frameCount = 0; }
     }
 
     public static class Application
