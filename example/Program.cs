@@ -16,7 +16,7 @@ namespace SovereignStorm.Example
             PlaceholderScenes.Register();
             Engine.LoadScene(0);
             int ran = Engine.RunUntilQuit(frames);
-            Console.WriteLine($"Ran {ran} frames ({ran / 60f:0.0} s); quit requested: {Engine.QuitRequested}; errors: {Engine.Errors.Count}");
+            Console.WriteLine($"Ran {ran} frames ({ran / 60f:0.0} s) in scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}; quit requested: {Engine.QuitRequested}; errors: {Engine.Errors.Count}");
             return 0;
         }
     }

@@ -63,20 +63,28 @@ namespace SovereignStorm.Tests
         /// Runs the built example with the switches in a folder of its own; returns the report.
         public static JsonElement RunQa(string report, params string[] switches)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "sovereign-qa-" + Guid.NewGuid().ToString("N"));
+            var dir = Path.Combine(Path.GetTempPath(), "sovereign-qa-" + Guid.NewGuid().ToString("N"));
+            string output = RunHost(dir, switches);
+            string path = Path.Combine(dir, "QA", report);
+            if (!File.Exists(path)) throw new FileNotFoundException(output, path);
+            Xunit.Assert.Contains("quit requested: True; errors: 0", output);
+            return JsonDocument.Parse(File.ReadAllText(path)).RootElement;
+        }
+
+        public static string RunHost(params string[] switches) => RunHost(Path.Combine(Path.GetTempPath(), "sovereign-run-" + Guid.NewGuid().ToString("N")), switches);
+
+        static string RunHost(string dir, string[] switches)
+        {
             Directory.CreateDirectory(dir);
             var start = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "SovereignStorm.Example.dll"));
             foreach (var s in switches) start.ArgumentList.Add(s);
-            start.ArgumentList.Add("-frames"); start.ArgumentList.Add("40000");
+            if (Array.IndexOf(switches, "-frames") < 0) { start.ArgumentList.Add("-frames"); start.ArgumentList.Add("40000"); }
             start.Environment["UNITY_PLAYERPREFS"] = Path.Combine(dir, "prefs.txt");
             using var process = Process.Start(start);
             var output = process.StandardOutput.ReadToEndAsync(); var errors = process.StandardError.ReadToEndAsync();
             if (!process.WaitForExit(240000)) { process.Kill(true); throw new TimeoutException(string.Join(" ", switches)); }
-            string path = Path.Combine(dir, "QA", report);
-            if (!File.Exists(path)) throw new FileNotFoundException(output.Result + errors.Result, path);
-            Xunit.Assert.Contains("quit requested: True; errors: 0", output.Result);
-            return JsonDocument.Parse(File.ReadAllText(path)).RootElement;
+            return output.Result + errors.Result;
         }
     }
 }

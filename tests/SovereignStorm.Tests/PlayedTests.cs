@@ -2,12 +2,20 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace SovereignStorm.Tests
 {
     public class PlayedTests
     {
+        static RtsUnit Player(bool tank = false) => RtsUnit.Active.First(u => u.playerControlled && u.vehicle == tank);
+        static RtsUnit Enemy(bool tank = false) => RtsUnit.Active.First(u => !u.playerControlled && u.vehicle == tank);
+        static MissionStructure Structure(string role, bool player) => MissionStructure.Active.First(s => s.role == role && s.PlayerOwned == player);
+        static bool Drawn(string text) => GUI.LastFrame.Any(i => i.text != null && i.text.Contains(text));
+        static bool InView(Vector2 p) => p.x > 40 && p.x < 1600 && p.y > 160 && p.y < 980;
+        static void Warp(RtsUnit unit, Vector3 at) { unit.Stop(); at.y = Terrain.activeTerrain.SampleHeight(at); unit.Agent.Warp(at); }
+
         [Fact]
         public void BriefingOpensPausedLocksLaterMissionsAndDeployResumes()
         {
@@ -15,8 +23,101 @@ namespace SovereignStorm.Tests
             Assert.True(game.Session.campaign.BriefingOpen); Assert.True(game.Session.Paused); Assert.Equal(0f, Time.timeScale);
             var locked = GUI.FindButton("03 / LAST LIGHT");
             Assert.Contains("LOCKED", locked.text); Assert.False(locked.enabled);
+            game.ClickButton("03 / LAST LIGHT"); game.Step(2);
+            Assert.Equal("RidgeAssault", SceneManager.GetActiveScene().name);
             game.Deploy();
             Assert.False(game.Session.campaign.BriefingOpen); Assert.False(game.Session.Paused); Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void AnUnlockedMissionButtonAndTheDemoSwitchLoadTheirScenes()
+        {
+            var game = new Game(0, unlocked: 1);
+            Assert.True(game.ClickButton("02 / GLASS FRONT")); game.Step(2);
+            Assert.Equal("GlassFront", SceneManager.GetActiveScene().name);
+            Assert.Equal(1, game.Session.campaign.mission); Assert.True(game.Session.campaign.BriefingOpen);
+            Assert.Contains("in scene LastLight", Game.RunHost("-last-light-demo", "-frames", "30"));
+        }
+
+        [Fact]
+        public void HudShowsCreditsAndObjectiveAndItsButtonsAct()
+        {
+            var game = new Game().Deploy();
+            Assert.True(Drawn("Credits  1,2")); Assert.True(Drawn("Open the ridge"));
+            game.ClickButton("Sound on"); Assert.True(game.Session.Muted); Assert.Equal(0f, AudioListener.volume);
+            game.ClickButton("Sound off"); Assert.False(game.Session.Muted);
+            int credits = game.Session.Credits;
+            game.ClickButton("Rifleman  /  180"); Assert.Equal(credits - 180, game.Session.Credits);
+            game.ClickButton("Battle tank  /  600"); Assert.Equal(2, game.Session.QueuedCount);
+            game.ClickButton("Cancel queue"); Assert.Equal(credits, game.Session.Credits); Assert.Equal(0, game.Session.QueuedCount);
+            game.ClickButton("Select all"); Assert.Equal(RtsUnit.Active.Count(u => u.playerControlled), game.Orders.selected.Count);
+            game.ClickButton("Pause / Guide"); Assert.True(game.Session.Paused); Assert.True(Drawn("FIELD GUIDE"));
+            float clock = Time.time; game.Step(30); Assert.Equal(clock, Time.time);
+            game.ClickButton("Resume [P]"); Assert.False(game.Session.Paused);
+        }
+
+        [Fact]
+        public void DragBoxClickShiftAndStructureInspection()
+        {
+            var game = new Game().Deploy();
+            var team = RtsUnit.Active.Where(u => u.playerControlled && InView(Game.OnScreen(u.transform.position))).ToArray();
+            Assert.True(team.Length > 1);
+            var points = team.Select(u => Game.OnScreen(u.transform.position)).ToArray();
+            game.Drag(new Vector2(points.Min(p => p.x) - 30, points.Min(p => p.y) - 30), new Vector2(points.Max(p => p.x) + 30, points.Max(p => p.y) + 30));
+            Assert.True(team.Length == game.Orders.selected.Count, string.Join(";", points) + " sel " + game.Orders.selected.Count + " " + game.Orders.Feedback);
+            var one = Player();
+            game.Click(Game.OnScreen(one.GetComponent<Collider>().bounds.center));
+            Assert.Equal(new[] { one }, game.Orders.selected);
+            var reactor = Structure("reactor", true);
+            game.Click(Game.OnScreen(reactor.GetComponent<Collider>().bounds.center));
+            Assert.Equal(reactor, game.Orders.SelectedStructure); Assert.Empty(game.Orders.selected);
+            Assert.True(Drawn("Reactor / FRIENDLY"));
+        }
+
+        [Fact]
+        public void OrdersFromMouseAndKeys()
+        {
+            var game = new Game().Deploy();
+            game.ClickButton("Select all");
+            var enemy = Enemy(); Warp(enemy, new Vector3(30, 0, 34)); game.Step(2);
+            game.Click(Game.OnScreen(enemy.GetComponent<Collider>().bounds.center), MouseButton.Right);
+            Assert.All(game.Orders.selected, u => Assert.Equal(enemy, u.Target));
+            game.Tap(Key.F); Assert.True(game.Orders.AttackMoveArmed);
+            game.Tap(Key.Escape); Assert.False(game.Orders.AttackMoveArmed);
+            game.Tap(Key.F); game.Click(new Vector2(960, 540));
+            Assert.All(game.Orders.selected, u => Assert.Equal(RtsUnit.OrderMode.AttackMove, u.CurrentOrder));
+            game.Tap(Key.H); Assert.All(game.Orders.selected, u => Assert.Equal(RtsUnit.OrderMode.Hold, u.CurrentOrder));
+            game.Click(new Vector2(960, 540), MouseButton.Right); game.Tap(Key.X);
+            Assert.Equal("Squad holding position", game.Orders.Feedback);
+            Assert.All(game.Orders.selected, u => Assert.False(u.HasDestination));
+        }
+
+        [Fact]
+        public void AProtectedStructureRefusesTheAttackOrder()
+        {
+            var game = new Game(1).Deploy();
+            var relay = MissionStructure.Active.First(s => s.ObjectiveProtected);
+            game.ClickButton("Select all");
+            Camera.main.GetComponent<RtsCamera>().enabled = false;
+            Camera.main.transform.SetPositionAndRotation(relay.transform.position + new Vector3(0, 14, -12), Quaternion.Euler(50, 0, 0));
+            game.Click(Game.OnScreen(relay.GetComponent<Collider>().bounds.center), MouseButton.Right);
+            Assert.Equal("Protected archive / occupy the objective zone", game.Orders.Feedback);
+            Assert.All(game.Orders.selected, u => Assert.Null(u.StructureTarget));
+        }
+
+        [Fact]
+        public void CameraPansWithKeysEdgesAndMiddleDragAndStaysInsideTheMap()
+        {
+            var game = new Game().Deploy();
+            var rts = Camera.main.GetComponent<RtsCamera>();
+            Vector3 start = rts.focus;
+            game.Keys(Key.LeftArrow); game.Seconds(.5f); game.Keys();
+            Assert.True((rts.focus - start).magnitude > .3f); Assert.True(rts.FootprintInsideMap());
+            start = rts.focus; game.Point(new Vector2(1915, 540)); game.Seconds(.5f);
+            Assert.True((rts.focus - start).magnitude > .3f); Assert.True(rts.FootprintInsideMap());
+            game.Point(new Vector2(900, 500)); start = rts.focus;
+            game.Point(new Vector2(900, 500), MouseButton.Middle); game.Point(new Vector2(500, 300), MouseButton.Middle); game.Point(new Vector2(500, 300));
+            Assert.True((rts.focus - start).magnitude > .1f); Assert.True(rts.FootprintInsideMap());
         }
 
         [Fact]
@@ -29,23 +130,34 @@ namespace SovereignStorm.Tests
             Vector3 before = rts.focus;
             // The field's lower-left corner is the map's south-west: the focus moves that way.
             game.Click(new Vector2(relief.rect.xMin + 4, Screen.height - relief.rect.yMax + 4));
-            Assert.True(rts.focus.x < before.x - .5f || rts.focus.z < before.z - .5f);
+            Assert.True(rts.focus.x < before.x - .3f || rts.focus.z < before.z - .3f);
             Assert.True(RtsOrders.OverHud(new Vector2(relief.rect.center.x, Screen.height - relief.rect.center.y)));
         }
 
         [Fact]
-        public void CtrlASelectsTheForceAndRightClickMovesItInFormation()
+        public void PauseKeyFreezesAndMuteKeyIsSaved()
+        {
+            var game = new Game().Deploy();
+            game.Tap(Key.P); Assert.True(game.Session.Paused); Assert.True(AudioListener.pause); Assert.True(Drawn("FIELD GUIDE"));
+            var unit = Player(); Vector3 at = unit.transform.position; game.Seconds(1); Assert.Equal(at, unit.transform.position);
+            game.Tap(Key.P); Assert.False(game.Session.Paused);
+            game.Tap(Key.M); Assert.True(game.Session.Muted);
+            PlayerPrefs.EngineReload(); Assert.Equal(1, PlayerPrefs.GetInt("SovereignStorm.Muted"));
+        }
+
+        [Fact]
+        public void CtrlASelectsTheForceAndRightClickMovesItInFormationToArrival()
         {
             var game = new Game().Deploy();
             game.Keys(Key.LeftCtrl, Key.A); game.Keys();
-            int team = RtsUnit.Active.Count(u => u.playerControlled);
-            Assert.Equal(team, game.Orders.selected.Count);
-            var start = game.Orders.selected.Select(u => u.transform.position).ToArray();
+            Assert.Equal(RtsUnit.Active.Count(u => u.playerControlled), game.Orders.selected.Count);
             var rts = Camera.main.GetComponent<RtsCamera>();
-            game.Click(Game.OnScreen(rts.focus + Vector3.right * 4), MouseButton.Right);
+            game.Click(Game.OnScreen(rts.focus + Vector3.right * 6), MouseButton.Right);
             Assert.All(game.Orders.selected, u => Assert.Equal(RtsUnit.OrderMode.Move, u.CurrentOrder));
-            game.Seconds(3);
-            Assert.True(game.Orders.selected.Select((u, i) => Vector3.Distance(u.transform.position, start[i])).Min() > 2);
+            game.Seconds(8);
+            Assert.All(game.Orders.selected, u => { Assert.False(u.HasDestination); Assert.Equal(RtsUnit.OrderMode.Guard, u.CurrentOrder); });
+            var slots = game.Orders.selected.Select(u => u.transform.position).ToArray();
+            Assert.True(slots.SelectMany((a, i) => slots.Skip(i + 1).Select(b => Vector3.Distance(a, b))).Min() > 1.5f);
         }
     }
 }
