@@ -25,7 +25,7 @@ namespace SovereignStorm.Tests
             Engine.Reset();
             PlayerPrefs.EngineFilePath = Path.Combine(Path.GetTempPath(), "sovereign-tests-" + Guid.NewGuid().ToString("N"), "prefs.txt");
             PlayerPrefs.EngineReload();
-            if (unlocked > 0) PlayerPrefs.SetInt("SovereignStorm.Campaign.Unlocked.v1", unlocked);
+            if (unlocked > 0) { PlayerPrefs.SetInt("SovereignStorm.Campaign.Unlocked.v1", unlocked); PlayerPrefs.Save(); }
             keyboard = InputSystem.AddDevice<Keyboard>();
             mouse = InputSystem.AddDevice<Mouse>();
             PlaceholderScenes.Register();
