@@ -6,21 +6,12 @@ using UnityEngine.AI;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static SovereignStorm.Tests.Game;
 
 namespace SovereignStorm.Tests
 {
     public class BattleTests
     {
-        static RtsUnit Player(bool tank = false) => RtsUnit.Active.First(u => u.playerControlled && u.vehicle == tank);
-        static RtsUnit Enemy(bool tank = false) => RtsUnit.Active.First(u => !u.playerControlled && u.vehicle == tank);
-        static MissionStructure Structure(string role, bool player) => MissionStructure.Active.First(s => s.role == role && s.PlayerOwned == player);
-        static bool Drawn(string text) => GUI.LastFrame.Any(i => i.text != null && i.text.Contains(text));
-        static void Warp(RtsUnit unit, Vector3 at) { unit.Stop(); at.y = Terrain.activeTerrain.SampleHeight(at); unit.Agent.Warp(at); }
-        static void Look(Vector3 at)
-        {
-            Camera.main.GetComponent<RtsCamera>().enabled = false;
-            Camera.main.transform.SetPositionAndRotation(at + new Vector3(0, 16, -13), Quaternion.Euler(50, 0, 0));
-        }
 
         [Fact]
         public void UnitsEngageInRangeFireAtTheirIntervalAndAKillPays80()
@@ -47,8 +38,10 @@ namespace SovereignStorm.Tests
             int credits = game.Session.Credits; game.Seconds(5.1f);
             Assert.Equal(credits + 60, game.Session.Credits);
             for (int i = 0; i < 4; i++) Assert.True(game.Session.Recruit(false));
-            credits = game.Session.Credits;
+            credits = game.Session.Credits; var ui = game.Session.GetComponents<AudioSource>()[0]; game.Seconds(1);
+            Assert.False(ui.isPlaying);
             Assert.False(game.Session.Recruit(false)); Assert.Equal(credits, game.Session.Credits); Assert.Equal(4, game.Session.QueuedCount);
+            Assert.True(ui.isPlaying);
             Structure("reactor", true).ReceiveDamage(100000); game.Step(2);
             float progress = game.Session.Progress; game.Seconds(1);
             Assert.False(game.Session.Base.Online); Assert.Equal(progress, game.Session.Progress);
@@ -63,6 +56,7 @@ namespace SovereignStorm.Tests
             var before = RtsUnit.Active.ToArray();
             game.ClickButton("Battle tank"); game.Seconds(6.2f);
             var recruit = Assert.Single(RtsUnit.Active.Except(before));
+            Assert.True(game.Session.GetComponents<AudioSource>()[0].isPlaying);
             Assert.True(recruit.vehicle && recruit.playerControlled);
             Assert.True(Vector3.ProjectOnPlane(recruit.transform.position - game.Session.rally, Vector3.up).magnitude < 5);
         }
@@ -139,6 +133,24 @@ namespace SovereignStorm.Tests
             game.Step(2);
             Assert.True(game.Session.Finished && director.Halted);
             int spawned = director.Spawned; game.Seconds(10); Assert.Equal(spawned, director.Spawned); Assert.False(director.Training);
+        }
+
+        [Fact]
+        public void EnemyTrainsEveryThirdUnitHeavyAndRalliesIt()
+        {
+            var game = new Game().Deploy(); Quiet();
+            var director = game.Session.GetComponent<EnemyDirector>(); director.raidWarmup = 1000;
+            var known = RtsUnit.Active.ToList(); var trained = new System.Collections.Generic.List<RtsUnit>();
+            for (int i = 0; i < 150 * 60 && trained.Count < 3; i++)
+            {
+                game.Step();
+                foreach (var u in RtsUnit.Active.Except(known).ToArray()) { known.Add(u); trained.Add(u); }
+            }
+            Assert.Equal(new[] { false, false, true }, trained.Select(u => u.vehicle));
+            Assert.All(trained, u => Assert.False(u.playerControlled));
+            Assert.Equal(180 + 180 + 600, director.Spent);
+            game.Step(10);
+            Assert.Equal(RtsUnit.OrderMode.AttackMove, trained[2].CurrentOrder);
         }
 
         [Fact]

@@ -4,6 +4,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 using SovereignStorm.Example;
 using UnityEngine;
@@ -53,6 +54,20 @@ namespace SovereignStorm.Tests
         {
             var button = GUI.FindButton(label); if (button == null) return false;
             Click(new Vector2(button.rect.center.x, Screen.height - button.rect.center.y)); return true;
+        }
+
+        public static RtsUnit Player(bool tank = false) => RtsUnit.Active.First(u => u.playerControlled && u.vehicle == tank);
+        public static RtsUnit Enemy(bool tank = false) => RtsUnit.Active.First(u => !u.playerControlled && u.vehicle == tank);
+        public static MissionStructure Structure(string role, bool player) => MissionStructure.Active.First(s => s.role == role && s.PlayerOwned == player);
+        public static bool Drawn(string text) => GUI.LastFrame.Any(i => i.text != null && i.text.Contains(text));
+        public static bool InView(Vector2 p) => p.x > 40 && p.x < 1600 && p.y > 160 && p.y < 980;
+        public static void Warp(RtsUnit unit, Vector3 at) { unit.Stop(); at.y = Terrain.activeTerrain.SampleHeight(at); unit.Agent.Warp(at); }
+        public static void Quiet() { foreach (var u in RtsUnit.Active) { u.AutoEngage = false; u.Stop(); } }
+        /// Holds the camera still above a point, so a click can reach it.
+        public static void Look(Vector3 at)
+        {
+            Camera.main.GetComponent<RtsCamera>().enabled = false;
+            Camera.main.transform.SetPositionAndRotation(at + new Vector3(0, 16, -13), Quaternion.Euler(50, 0, 0));
         }
 
         public static Vector2 OnScreen(Vector3 world) => Camera.main.WorldToScreenPoint(world);

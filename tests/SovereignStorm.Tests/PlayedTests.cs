@@ -4,17 +4,12 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static SovereignStorm.Tests.Game;
 
 namespace SovereignStorm.Tests
 {
     public class PlayedTests
     {
-        static RtsUnit Player(bool tank = false) => RtsUnit.Active.First(u => u.playerControlled && u.vehicle == tank);
-        static RtsUnit Enemy(bool tank = false) => RtsUnit.Active.First(u => !u.playerControlled && u.vehicle == tank);
-        static MissionStructure Structure(string role, bool player) => MissionStructure.Active.First(s => s.role == role && s.PlayerOwned == player);
-        static bool Drawn(string text) => GUI.LastFrame.Any(i => i.text != null && i.text.Contains(text));
-        static bool InView(Vector2 p) => p.x > 40 && p.x < 1600 && p.y > 160 && p.y < 980;
-        static void Warp(RtsUnit unit, Vector3 at) { unit.Stop(); at.y = Terrain.activeTerrain.SampleHeight(at); unit.Agent.Warp(at); }
 
         [Fact]
         public void BriefingOpensPausedLocksLaterMissionsAndDeployResumes()
@@ -65,9 +60,13 @@ namespace SovereignStorm.Tests
             var points = team.Select(u => Game.OnScreen(u.transform.position)).ToArray();
             game.Drag(new Vector2(points.Min(p => p.x) - 30, points.Min(p => p.y) - 30), new Vector2(points.Max(p => p.x) + 30, points.Max(p => p.y) + 30));
             Assert.True(team.Length == game.Orders.selected.Count, string.Join(";", points) + " sel " + game.Orders.selected.Count + " " + game.Orders.Feedback);
-            var one = Player();
+            var one = team[0]; var two = team[1];
             game.Click(Game.OnScreen(one.GetComponent<Collider>().bounds.center));
             Assert.Equal(new[] { one }, game.Orders.selected);
+            game.Keys(Key.LeftShift); game.Click(Game.OnScreen(two.GetComponent<Collider>().bounds.center));
+            Assert.Equal(new[] { one, two }, game.Orders.selected);
+            game.Click(Game.OnScreen(one.GetComponent<Collider>().bounds.center)); game.Keys();
+            Assert.Equal(new[] { two }, game.Orders.selected);
             var reactor = Structure("reactor", true);
             game.Click(Game.OnScreen(reactor.GetComponent<Collider>().bounds.center));
             Assert.Equal(reactor, game.Orders.SelectedStructure); Assert.Empty(game.Orders.selected);
@@ -82,6 +81,11 @@ namespace SovereignStorm.Tests
             var enemy = Enemy(); Warp(enemy, new Vector3(30, 0, 34)); game.Step(2);
             game.Click(Game.OnScreen(enemy.GetComponent<Collider>().bounds.center), MouseButton.Right);
             Assert.All(game.Orders.selected, u => Assert.Equal(enemy, u.Target));
+            var depot = Structure("depot", false); Look(depot.transform.position); game.Step();
+            game.Click(Game.OnScreen(depot.GetComponent<Collider>().bounds.center), MouseButton.Right);
+            Assert.All(game.Orders.selected, u => Assert.Equal(depot, u.StructureTarget));
+            Assert.Equal("Attacking enemy Vehicle depot", game.Orders.Feedback);
+            Camera.main.GetComponent<RtsCamera>().enabled = true; game.Step();
             game.Tap(Key.F); Assert.True(game.Orders.AttackMoveArmed);
             game.Tap(Key.Escape); Assert.False(game.Orders.AttackMoveArmed);
             game.Tap(Key.F); game.Click(new Vector2(960, 540));
@@ -113,7 +117,9 @@ namespace SovereignStorm.Tests
             Vector3 start = rts.focus;
             game.Keys(Key.LeftArrow); game.Seconds(.5f); game.Keys();
             Assert.True((rts.focus - start).magnitude > .3f); Assert.True(rts.FootprintInsideMap());
-            start = rts.focus; game.Point(new Vector2(1915, 540)); game.Seconds(.5f);
+            start = rts.focus; game.Keys(Key.D); game.Seconds(.5f); game.Keys();
+            Assert.True((rts.focus - start).magnitude > .3f); Assert.True(rts.FootprintInsideMap());
+            start = rts.focus; game.Point(new Vector2(3, 540)); game.Seconds(.5f);
             Assert.True((rts.focus - start).magnitude > .3f); Assert.True(rts.FootprintInsideMap());
             game.Point(new Vector2(900, 500)); start = rts.focus;
             game.Point(new Vector2(900, 500), MouseButton.Middle); game.Point(new Vector2(500, 300), MouseButton.Middle); game.Point(new Vector2(500, 300));

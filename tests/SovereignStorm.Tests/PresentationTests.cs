@@ -3,15 +3,12 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static SovereignStorm.Tests.Game;
 
 namespace SovereignStorm.Tests
 {
     public class PresentationTests
     {
-        static RtsUnit Player(bool tank = false) => RtsUnit.Active.First(u => u.playerControlled && u.vehicle == tank);
-        static RtsUnit Enemy(bool tank = false) => RtsUnit.Active.First(u => !u.playerControlled && u.vehicle == tank);
-        static void Warp(RtsUnit unit, Vector3 at) { unit.Stop(); at.y = Terrain.activeTerrain.SampleHeight(at); unit.Agent.Warp(at); }
-        static void Quiet() { foreach (var u in RtsUnit.Active) { u.AutoEngage = false; u.Stop(); } }
 
         [Fact]
         public void MusicTurnsToCombatOnShotsAndBackAfterEightSecondsAndUiSoundsPlay()

@@ -4,12 +4,12 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static SovereignStorm.Tests.Game;
 
 namespace SovereignStorm.Tests
 {
     public class RulesTests
     {
-        static MissionStructure Structure(string role, bool player) => MissionStructure.Active.First(s => s.role == role && s.PlayerOwned == player);
 
         [Fact]
         public void HudHitAreasCoverTheBarsPanelsAndTacticalMapOnly()
