@@ -9,7 +9,6 @@ namespace UnityEngine
         public AnimationClip() { }
         // Stand-in-only setters: the scene builder describes the placeholder clip.
         public float length { get; set; } = 1;
-        public bool isLooping { get; set; } = true;
     }
 
     // The placeholder controller a scene supplies. Stand-in-only description (public fields and nested State):
@@ -40,7 +39,6 @@ namespace UnityEngine
     {
         internal int full, shortHash; internal float time, seconds, rate;
         public int fullPathHash => full;
-        public int shortNameHash => shortHash;
         public float normalizedTime => time;
         public float length => seconds;
         public float speed => rate;
@@ -84,7 +82,6 @@ namespace UnityEngine
         }
         public float GetFloat(string name) { Parameter p = Find(name, 0); return p != null ? p.value : 0; }
         public void SetBool(string name, bool value) { Parameter p = Find(name, 1); if (p != null) p.value = value ? 1 : 0; }
-        public bool GetBool(string name) { Parameter p = Find(name, 1) ?? Find(name, 2); return p != null && p.value != 0; }
         public void SetTrigger(string name) { Parameter p = Find(name, 2); if (p != null) p.value = 1; }
         public void ResetTrigger(string name) { Parameter p = Find(name, 2); if (p != null) p.value = 0; }
 
@@ -94,7 +91,6 @@ namespace UnityEngine
             return Array.IndexOf(controller.layerNames, layerName);
         }
         public void SetLayerWeight(int layerIndex, float weight) { Bind(); if (layerIndex > 0 && layerIndex < weights.Length) weights[layerIndex] = Math.Clamp(weight, 0f, 1f); }
-        public float GetLayerWeight(int layerIndex) { Bind(); return layerIndex >= 0 && layerIndex < weights.Length ? weights[layerIndex] : 0; }
         public bool IsInTransition(int layerIndex) => false;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

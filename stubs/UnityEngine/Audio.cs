@@ -26,21 +26,6 @@ namespace UnityEngine
         public int samples => sampleCount;
         public int channels => channelCount;
         public int frequency => sampleRate;
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            if (data == null || offsetSamples < 0) return false;
-            if (this.data == null) this.data = new float[sampleCount * channelCount];
-            int start = offsetSamples * channelCount, n = Math.Min(data.Length, this.data.Length - start);
-            if (n > 0) Array.Copy(data, 0, this.data, start, n);
-            return true;
-        }
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null || offsetSamples < 0) return false;
-            int start = offsetSamples * channelCount;
-            for (int i = 0; i < data.Length; i++) { int j = start + i; data[i] = this.data != null && j < this.data.Length ? this.data[j] : 0; }
-            return true;
-        }
         // Sample of the given channel at a position in seconds (0 outside the clip or for a blank clip).
         internal float EngineSample(double seconds, int channel)
         {
@@ -103,7 +88,6 @@ namespace UnityEngine
         }
         public void Stop() { playing = false; paused = false; playhead = 0; oneShots.Clear(); }
         public void Pause() { if (playing || oneShots.Count > 0) paused = true; }
-        public void UnPause() { paused = false; }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1)
         {
             if (!isActiveAndEnabled || !clip) return;

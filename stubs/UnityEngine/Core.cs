@@ -38,7 +38,6 @@ namespace UnityEngine
         public override int GetHashCode() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public static void Destroy(Object obj, float t = 0) { if (obj) Engine.ScheduleDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (obj) Engine.DestroyNow(obj); }
         public static T Instantiate<T>(T original) where T : Object => Engine.Clone(original, null, false, default, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Clone(original, parent, false, default, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Engine.Clone(original, null, true, position, rotation);
@@ -139,7 +138,6 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public sealed class Transform : Component, IEnumerable
@@ -151,8 +149,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
         public Transform parent { get => parentValue; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.parentValue != null) t = t.parentValue; return t; } }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
         public Matrix4x4 localToWorldMatrix
         {
@@ -175,7 +171,6 @@ namespace UnityEngine
         }
         public Vector3 lossyScale => parentValue == null ? localScale : Vector3.Scale(parentValue.lossyScale, localScale);
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
@@ -184,15 +179,11 @@ namespace UnityEngine
         public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
         public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void LookAt(Vector3 target) => LookAt(target, Vector3.up);
         public void LookAt(Vector3 target, Vector3 up) { var d = target - position; if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d, up); }
         public void LookAt(Transform target) => LookAt(target.position);
-        public void Translate(Vector3 v) => position += v;
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
         public Transform Find(string n) { foreach (var c in children) if (c.name == n) return c; return null; }
-        public bool IsChildOf(Transform t) { for (var x = this; x != null; x = x.parentValue) if (x == t) return true; return false; }
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {

@@ -31,8 +31,6 @@ namespace UnityEngine
         public static void EngineReload() => values = null;
         public static int GetInt(string key, int fallback = 0) => Values.TryGetValue(key, out var v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) ? n : fallback;
         public static void SetInt(string key, int value) => Values[key] = value.ToString(CultureInfo.InvariantCulture);
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
         public static void Save()
         {
             var dir = Path.GetDirectoryName(EngineFilePath); if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);

@@ -30,7 +30,6 @@ namespace UnityEngine
         public static float deltaTime => unscaledDeltaTime * scale;
         public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)gameTime;
-        public static float unscaledTime => (float)realTime;
         public static float realtimeSinceStartup => (float)realTime;
         public static int frameCount { get; private set; }
         internal static void Advance()
@@ -53,7 +52,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogException(Exception e) => Console.Error.WriteLine("Exception: " + e);
     }
@@ -379,11 +377,9 @@ namespace UnityEngine.SceneManagement
     {
         public int buildIndex { get; internal set; }
         public string name => Engine.SceneName(buildIndex);
-        public bool IsValid() => buildIndex >= 0;
     }
     public static class SceneManager
     {
-        public static int sceneCountInBuildSettings => Engine.SceneCount;
         public static Scene GetActiveScene() => new Scene { buildIndex = Engine.activeScene };
         public static void LoadScene(int sceneBuildIndex) => Engine.RequestScene(sceneBuildIndex);
         public static void LoadScene(string sceneName) => Engine.RequestScene(Engine.SceneIndex(sceneName));

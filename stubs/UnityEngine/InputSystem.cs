@@ -50,7 +50,7 @@ namespace UnityEngine.InputSystem
         public KeyControl xKey => keys[Key.X]; public KeyControl escapeKey => keys[Key.Escape];
         public KeyControl leftArrowKey => keys[Key.LeftArrow]; public KeyControl rightArrowKey => keys[Key.RightArrow];
         public KeyControl upArrowKey => keys[Key.UpArrow]; public KeyControl downArrowKey => keys[Key.DownArrow];
-        public KeyControl leftCtrlKey => keys[Key.LeftCtrl]; public KeyControl leftShiftKey => keys[Key.LeftShift];
+
         public ButtonControl ctrlKey { get; }
         public ButtonControl shiftKey { get; }
 

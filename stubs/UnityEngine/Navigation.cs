@@ -174,7 +174,6 @@ namespace UnityEngine.AI
             }
         }
         public Vector3 destination { get => route != null ? route[route.Length - 1] : _destination; set => SetDestination(value); }
-        public Vector3 nextPosition { get => transform.position; set { if (updatePosition) transform.position = value; } }
 
         Vector3 NavPosition() { var p = transform.position; p.y -= baseOffset; return p; }
 

@@ -110,7 +110,6 @@ namespace UnityEngine
         public int renderQueue { get => queue >= 0 ? queue : 2000; set => queue = value; }
         public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); if (value != null) foreach (var k in value) EnableKeyword(k); } }
         public void EnableKeyword(string k) { if (!keywords.Contains(k)) keywords.Add(k); }
-        public void DisableKeyword(string k) => keywords.Remove(k);
         public bool IsKeywordEnabled(string k) => keywords.Contains(k);
         public Color GetColor(string n) => RenderProps.C(props.GetVector(n));
         public void SetColor(string n, Color c) => props.SetVector(n, RenderProps.V(c));
@@ -125,7 +124,6 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         internal RenderProps props = new RenderProps();
-        public bool isEmpty => props.items.Count == 0;
         public void Clear() => props.items.Clear();
         public void SetColor(string n, Color c) => props.SetVector(n, RenderProps.V(c));
         public Color GetColor(string n) => RenderProps.C(props.GetVector(n));
@@ -195,7 +193,6 @@ namespace UnityEngine
         }
         public void GetPropertyBlock(MaterialPropertyBlock dest) => Into(block, dest);
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => Into(materialIndex < slotBlocks.Length ? slotBlocks[materialIndex] : null, dest);
-        public bool HasPropertyBlock() { if (block != null) return true; foreach (var b in slotBlocks) if (b != null) return true; return false; }
     }
 
     public class MeshRenderer : Renderer
@@ -221,8 +218,6 @@ namespace UnityEngine
         public float widthMultiplier = 1;
         public int positionCount { get => points.Length; set => Array.Resize(ref points, Math.Max(0, value)); }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
-        public void SetPositions(Vector3[] positions) { for (int i = 0; i < Math.Min(positions.Length, points.Length); i++) points[i] = positions[i]; }
         internal override Bounds WorldBounds()
         {
             if (points.Length == 0) return base.WorldBounds();
@@ -290,7 +285,6 @@ namespace UnityEngine
             set { int old = subs.Length; Array.Resize(ref subs, Math.Max(0, value)); for (int i = old; i < subs.Length; i++) subs[i] = new int[0]; }
         }
         public uint GetIndexCount(int submesh) => (uint)subs[submesh].Length;
-        public int[] GetTriangles(int submesh) => Copy(subs[submesh]);
         public Bounds bounds { get => box; set => box = value; }
         public void MarkDynamic() { }
         public void Clear() { verts = new Vector3[0]; norms = new Vector3[0]; uvs = new Vector2[8][]; cols = new Color[0]; subs = new[] { new int[0] }; box = default; }
@@ -311,19 +305,6 @@ namespace UnityEngine
             Vector3 min = verts[0], max = verts[0];
             foreach (var v in verts) { min = Renderer.Min(min, v); max = Renderer.Max(max, v); }
             box = Renderer.FromMinMax(min, max);
-        }
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[verts.Length];
-            foreach (var s in subs)
-                for (int i = 0; i + 2 < s.Length; i += 3)
-                {
-                    Vector3 a = verts[s[i]], b = verts[s[i + 1]], c = verts[s[i + 2]];
-                    var face = Vector3.Cross(b - a, c - a);
-                    n[s[i]] += face; n[s[i + 1]] += face; n[s[i + 2]] += face;
-                }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            norms = n;
         }
         internal static Mesh EngineQuad()
         {
@@ -356,7 +337,6 @@ namespace UnityEngine
     public class LODGroup : Component
     {
         LOD[] lods = new LOD[0];
-        public int lodCount => lods.Length;
         public LOD[] GetLODs() => (LOD[])lods.Clone();
         public void SetLODs(LOD[] scenes) => lods = scenes == null ? new LOD[0] : (LOD[])scenes.Clone();
     }
@@ -395,13 +375,6 @@ namespace UnityEngine
             }
         }
         Color32[] Pixels => pixels ??= new Color32[width * height];
-        int Wrap(int i, int n)
-        {
-            if (wrapMode == TextureWrapMode.Clamp) return Math.Clamp(i, 0, n - 1);
-            if (wrapMode == TextureWrapMode.Repeat) return ((i % n) + n) % n;
-            if (wrapMode == TextureWrapMode.MirrorOnce) { i = i < 0 ? -i - 1 : i; return Math.Min(i, n - 1); }
-            int p = ((i % (2 * n)) + 2 * n) % (2 * n); return p < n ? p : 2 * n - 1 - p;
-        }
         public void SetPixels32(Color32[] colors, int miplevel = 0)
         {
             if (miplevel != 0) return;
@@ -409,8 +382,6 @@ namespace UnityEngine
             pixels = (Color32[])colors.Clone();
         }
         public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
-        public void SetPixel(int x, int y, Color color) { if (width > 0 && height > 0) Pixels[Wrap(y, height) * width + Wrap(x, width)] = RenderProps.ToColor32(color); }
-        public Color GetPixel(int x, int y) => width > 0 && height > 0 ? RenderProps.ToColor(Pixels[Wrap(y, height) * width + Wrap(x, width)]) : default;
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 }

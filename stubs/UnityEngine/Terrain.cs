@@ -41,7 +41,6 @@ namespace UnityEngine
                 throw new ArgumentException("Trying to access out-of-bounds terrain height information.");
             for (int z = 0; z < h; z++) for (int x = 0; x < w; x++) heights[(yBase + z) * res + xBase + x] = Math.Clamp(values[z, x], 0f, 1f);
         }
-        public float GetHeight(int x, int y) => heights[Math.Clamp(y, 0, res - 1) * res + Math.Clamp(x, 0, res - 1)] * _size.y;
 
         public float GetInterpolatedHeight(float u, float v)
         {
