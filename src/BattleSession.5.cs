@@ -24,8 +24,8 @@ namespace SovereignStorm
             var slot = 0;
             foreach (var u in RtsUnit.Active.Where(u => u.playerControlled))
                 PlaceForTest(u, new Vector3(10 + slot++ % 6 * 4, 0, 8 + slot / 6 * 4));
-            var left = MissionStructure.Active.First(s => s.PlayerOwned);
-            var right = MissionStructure.Active.First(s => !s.PlayerOwned);
+            var left = MissionStructure.Active.First(s => !s.PlayerOwned && s.role.Contains("depot"));
+            var right = MissionStructure.Active.First(s => !s.PlayerOwned && s != left);
             var beforePosition = left.transform.position;
             // Requires exactly two enemy structures, with both of the chosen bases alive.
             report.separateEnemyBases = MissionStructure.Active.Count(s => !s.PlayerOwned) == 2 && left.Alive && right.Alive;
@@ -99,8 +99,8 @@ namespace SovereignStorm
             // measured.
             var creditsBeforeLoss = director.Refunded;
             var wasTraining = director.Training;
-            // Destroys the local player's structure while a unit is in training. The refund must
-            // grow by at least 180.
+            // Destroys the enemy depot while a unit is in training. The refund must grow by at
+            // least 180.
             left.ReceiveDamage(100000);
             yield return new WaitForSeconds(0.3f);
             report.factoryLossRefundsQueue = wasTraining && !director.Training && director.Refunded >= creditsBeforeLoss + 180;
