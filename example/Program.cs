@@ -13,6 +13,8 @@ namespace SovereignStorm.Example
             int frames = int.MaxValue;
             int at = Array.IndexOf(args, "-frames");
             if (at >= 0 && at + 1 < args.Length) frames = int.Parse(args[at + 1]);
+            // The project's graphics settings: the Universal Render Pipeline with 4x MSAA.
+            UnityEngine.Rendering.GraphicsSettings.currentRenderPipeline = new UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset { msaaSampleCount = 4 };
             PlaceholderScenes.Register();
             Engine.LoadScene(0);
             int ran = Engine.RunUntilQuit(frames);

@@ -9,7 +9,7 @@ namespace SovereignStorm{
    string dir=Application.dataPath+"/../QA/effects-v6";Directory.CreateDirectory(dir);
    var r=new EffectsReport{assetsAssigned=destructionMaterial&&destructionMaterial.mainTexture&&destructionSound};
    var victim=RtsUnit.Active.First(u=>!u.playerControlled&&u.vehicle);
-   var survivor=RtsUnit.Active.First(u=>u.playerControlled&&!u.vehicle);
+   var survivor=RtsUnit.Active.First(u=>u.playerControlled&&u.vehicle);
    var infantry=RtsUnit.Active.First(u=>u.playerControlled&&!u.vehicle);
    // The RTS camera is disabled so it cannot override the staged view.
    Camera camera=Camera.main;camera.GetComponent<RtsCamera>().enabled=false;
