@@ -189,8 +189,9 @@ tacticalViewCorners[corner]=TacticalPoint(ray.GetPoint(distance),origin,size);
 var savedMatrix=GUI.matrix;var savedColor=GUI.color;GUI.color=new Color(.8f,.95f,1,.85f);
 for(int i=0;i<4;i++){Vector2 a=tacticalViewCorners[i],b=tacticalViewCorners[(i+1)%4];Vector2 edge=b-a;if(edge.sqrMagnitude<.01f)continue;
 // RotateAroundPivot compounds into GUI.matrix, so the matrix is restored after each edge.
-// Otherwise the rotations would stack.
-GUIUtility.RotateAroundPivot(Mathf.Atan2(edge.y,edge.x)*Mathf.Rad2Deg,a);GUI.DrawTexture(new Rect(a.x,a.y,edge.magnitude,1.5f),Texture2D.whiteTexture);GUI.matrix=savedMatrix;
+// Otherwise the rotations would stack. Its pivot is in screen space, so the canvas point goes
+// through the scaled matrix first.
+GUIUtility.RotateAroundPivot(Mathf.Atan2(edge.y,edge.x)*Mathf.Rad2Deg,savedMatrix.MultiplyPoint3x4(a));GUI.DrawTexture(new Rect(a.x,a.y,edge.magnitude,1.5f),Texture2D.whiteTexture);GUI.matrix=savedMatrix;
 }GUI.color=savedColor;
 }
 public static bool OverTacticalPanel(Vector2 point)=>TacticalPanel.Contains(point);

@@ -132,6 +132,9 @@ namespace SovereignStorm.Tests
             var game = new Game().Deploy();
             var relief = GUI.LastFrame.FirstOrDefault(i => i.texture && i.texture.name == "Tactical terrain relief");
             Assert.NotNull(relief);
+            var outline = GUI.LastFrame.Where(i => i.color == new Color(.8f, .95f, 1, .85f)).ToArray();
+            Assert.Equal(4, outline.Length);
+            Assert.All(outline, e => Assert.True(e.rect.xMin > relief.rect.xMin - 3 && e.rect.xMax < relief.rect.xMax + 3 && e.rect.yMin > relief.rect.yMin - 3 && e.rect.yMax < relief.rect.yMax + 3));
             var rts = Camera.main.GetComponent<RtsCamera>();
             Vector3 before = rts.focus;
             // The field's lower-left corner is the map's south-west: the focus moves that way.
