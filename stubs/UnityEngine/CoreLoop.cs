@@ -334,7 +334,7 @@ namespace UnityEngine
                     f.SetValue(to, CopyValue(f.GetValue(from), map, memo, script));
                 }
         }
-        static bool Serialized(FieldInfo f) => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+        static bool Serialized(FieldInfo f) => !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
         static object CopyValue(object v, Dictionary<Object, Object> map, Dictionary<object, object> memo, bool script)
         {
             if (v == null) return null;
