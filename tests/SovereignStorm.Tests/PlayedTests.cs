@@ -163,6 +163,7 @@ namespace SovereignStorm.Tests
             var rts = Camera.main.GetComponent<RtsCamera>();
             game.Click(Game.OnScreen(rts.focus + Vector3.right * 6), MouseButton.Right);
             Assert.All(game.Orders.selected, u => Assert.Equal(RtsUnit.OrderMode.Move, u.CurrentOrder));
+            Assert.True(game.Session.GetComponents<AudioSource>()[0].isPlaying);
             game.Seconds(8);
             Assert.All(game.Orders.selected, u => { Assert.False(u.HasDestination); Assert.Equal(RtsUnit.OrderMode.Guard, u.CurrentOrder); });
             var slots = game.Orders.selected.Select(u => u.transform.position).ToArray();
