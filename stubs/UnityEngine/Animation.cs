@@ -21,7 +21,6 @@ namespace UnityEngine
         public float[] layerWeights = { 1 };
         public string[] floatParameters = new string[0], boolParameters = new string[0], triggerParameters = new string[0];
         public State[] states = new State[0];
-        public AnimationClip[] otherClips = new AnimationClip[0];
         public RuntimeAnimatorController() { }
         public AnimationClip[] animationClips
         {
@@ -29,7 +28,6 @@ namespace UnityEngine
             {
                 var list = new List<AnimationClip>();
                 foreach (State s in states) if (s != null && s.clip && !list.Contains(s.clip)) list.Add(s.clip);
-                foreach (AnimationClip c in otherClips) if (c && !list.Contains(c)) list.Add(c);
                 return list.ToArray();
             }
         }
@@ -37,11 +35,9 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal int full, shortHash; internal float time, seconds, rate;
+        internal int full, shortHash; internal float time;
         public int fullPathHash => full;
         public float normalizedTime => time;
-        public float length => seconds;
-        public float speed => rate;
         public bool IsName(string name) { int h = Animator.StringToHash(name); return full != 0 && (h == full || h == shortHash); }
     }
 
@@ -96,14 +92,14 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             Bind();
-            if (layerIndex != 0 || !controller) return new AnimatorStateInfo { rate = 1 };
+            if (layerIndex != 0 || !controller) return default;
             if (state < 0) state = Pick();
-            if (state < 0) return new AnimatorStateInfo { rate = 1 };
+            if (state < 0) return default;
             RuntimeAnimatorController.State s = controller.states[state];
             return new AnimatorStateInfo
             {
                 full = StringToHash(controller.layerNames[0] + "." + s.name), shortHash = StringToHash(s.name),
-                time = normalizedTime, seconds = ClipLength(s), rate = 1
+                time = normalizedTime
             };
         }
 

@@ -64,7 +64,7 @@ namespace UnityEngine
         class Voice { public AudioClip clip; public float volumeScale; public double elapsed; }
         AudioClip clipField;
         public float volume = 1, pitch = 1, spatialBlend, dopplerLevel = 1, minDistance = 1, maxDistance = 500;
-        public bool loop, playOnAwake = true, ignoreListenerPause, mute;
+        public bool loop, playOnAwake = true;
         public int priority = 128;
         public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
         bool playing, paused; double playhead; List<Voice> oneShots = new List<Voice>();
@@ -109,10 +109,10 @@ namespace UnityEngine
             var live = new List<AudioSource>(Engine.Live<AudioSource>());
             foreach (AudioSource s in live)
             {
-                bool halted = s.paused || (AudioListener.pause && !s.ignoreListenerPause);
+                bool halted = s.paused || AudioListener.pause;
                 if (halted) continue;
                 double advance = step * s.pitch;
-                float gain = s.mute ? 0 : s.volume * AudioListener.volume;
+                float gain = s.volume * AudioListener.volume;
                 if (s.playing && s.clipField)
                 {
                     if (gain != 0 && !s.clipField.EngineBlank) Mix(s.clipField, s.playhead, s.pitch, gain, s.loop, n);

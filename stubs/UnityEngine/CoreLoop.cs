@@ -51,7 +51,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogException(Exception e) => Console.Error.WriteLine("Exception: " + e);
     }
@@ -74,7 +73,6 @@ namespace UnityEngine
         public static readonly List<Exception> Errors = new List<Exception>();
 
         public static void RegisterScene(string name, Action build) => scenes.Add((name, build));
-        internal static int SceneCount => scenes.Count;
         internal static string SceneName(int index) => index >= 0 && index < scenes.Count ? scenes[index].name : "";
         internal static int SceneIndex(string name) => scenes.FindIndex(s => s.name == name);
         internal static void RequestScene(int index) { if (index < 0 || index >= scenes.Count) Debug.LogError("Scene not in build: " + index); else pendingScene = index; }

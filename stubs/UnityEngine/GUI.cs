@@ -68,8 +68,7 @@ namespace UnityEngine
             if (enabled && mouse != null && mouse.leftButton.wasPressedThisFrame)
             {
                 Vector2 p = mouse.position.ReadValue();
-                if (InverseApply(matrix, p.x, Screen.height - p.y, out float x, out float y))
-                    item.clicked = x >= position.x && x < position.x + position.width && y >= position.y && y < position.y + position.height;
+                item.clicked = position.Contains(matrix.inverse.MultiplyPoint3x4(new Vector3(p.x, Screen.height - p.y, 0)));
             }
             return item.clicked;
         }
@@ -80,8 +79,8 @@ namespace UnityEngine
             float minX = float.PositiveInfinity, minY = float.PositiveInfinity, maxX = float.NegativeInfinity, maxY = float.NegativeInfinity;
             for (int i = 0; i < 4; i++)
             {
-                Apply(m, (i & 1) == 0 ? r.x : r.x + r.width, (i & 2) == 0 ? r.y : r.y + r.height, out float x, out float y);
-                minX = Mathf.Min(minX, x); minY = Mathf.Min(minY, y); maxX = Mathf.Max(maxX, x); maxY = Mathf.Max(maxY, y);
+                Vector3 q = m.MultiplyPoint3x4(new Vector3((i & 1) == 0 ? r.x : r.x + r.width, (i & 2) == 0 ? r.y : r.y + r.height, 0));
+                minX = Mathf.Min(minX, q.x); minY = Mathf.Min(minY, q.y); maxX = Mathf.Max(maxX, q.x); maxY = Mathf.Max(maxY, q.y);
             }
             var item = new GUIDrawItem
             {
@@ -92,20 +91,6 @@ namespace UnityEngine
             building.Add(item);
             return item;
         }
-
-        internal static void Apply(Matrix4x4 m, float x, float y, out float ox, out float oy)
-        {
-            ox = m.m00 * x + m.m01 * y + m.m03; oy = m.m10 * x + m.m11 * y + m.m13;
-        }
-
-        internal static bool InverseApply(Matrix4x4 m, float x, float y, out float ox, out float oy)
-        {
-            float det = m.m00 * m.m11 - m.m01 * m.m10; ox = oy = 0;
-            if (Mathf.Abs(det) < 1e-12f) return false;
-            float dx = x - m.m03, dy = y - m.m13;
-            ox = (m.m11 * dx - m.m01 * dy) / det; oy = (-m.m10 * dx + m.m00 * dy) / det;
-            return true;
-        }
     }
 
     public static class GUIUtility
@@ -113,14 +98,8 @@ namespace UnityEngine
         // GUI.matrix = translate(pivot) * rotZ(angle) * translate(-pivot) * GUI.matrix
         public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
         {
-            float c = Mathf.Cos(angle * Mathf.Deg2Rad), s = Mathf.Sin(angle * Mathf.Deg2Rad);
-            float tx = pivotPoint.x - (c * pivotPoint.x - s * pivotPoint.y), ty = pivotPoint.y - (s * pivotPoint.x + c * pivotPoint.y);
-            Matrix4x4 m = GUI.matrix, r = m;
-            r.m00 = c * m.m00 - s * m.m10 + tx * m.m30; r.m01 = c * m.m01 - s * m.m11 + tx * m.m31;
-            r.m02 = c * m.m02 - s * m.m12 + tx * m.m32; r.m03 = c * m.m03 - s * m.m13 + tx * m.m33;
-            r.m10 = s * m.m00 + c * m.m10 + ty * m.m30; r.m11 = s * m.m01 + c * m.m11 + ty * m.m31;
-            r.m12 = s * m.m02 + c * m.m12 + ty * m.m32; r.m13 = s * m.m03 + c * m.m13 + ty * m.m33;
-            GUI.matrix = r;
+            Vector3 p = pivotPoint;
+            GUI.matrix = Matrix4x4.TRS(p, Quaternion.Euler(0, 0, angle), Vector3.one) * Matrix4x4.TRS(-p, Quaternion.identity, Vector3.one) * GUI.matrix;
         }
     }
 }

@@ -97,49 +97,32 @@ namespace UnityEngine.AI
         public NavMeshObstacleShape shape = NavMeshObstacleShape.Capsule;
         public Vector3 center = Vector3.zero, size = Vector3.one;
         public bool carving, carveOnlyStationary = true;
-        public float radius = 0.5f, height = 2f;
-
-        float CircleRadius() { var s = transform.lossyScale; return radius * Math.Max(Math.Abs(s.x), Math.Abs(s.z)); }
         Vector3 Local(Vector3 p, Transform t) { p.y = t.position.y; return t.InverseTransformPoint(p) - center; }
 
         internal bool EngineContains(Vector3 p)
         {
-            var t = transform;
-            if (shape == NavMeshObstacleShape.Box)
-            {
-                var l = Local(p, t);
-                return Math.Abs(l.x) < size.x * 0.5f && Math.Abs(l.z) < size.z * 0.5f;
-            }
-            var c = t.TransformPoint(center); float dx = p.x - c.x, dz = p.z - c.z, r = CircleRadius();
-            return dx * dx + dz * dz < r * r;
+            var l = Local(p, transform);
+            return Math.Abs(l.x) < size.x * 0.5f && Math.Abs(l.z) < size.z * 0.5f;
         }
         // Points just outside the footprint (0.01 beyond the edge), straight out from p.
         internal void EngineExits(Vector3 p, List<Vector3> exits)
         {
-            var t = transform;
-            if (shape == NavMeshObstacleShape.Box)
+            var t = transform; var l = Local(p, t); var s = t.lossyScale;
+            float ex = 0.01f / Math.Max(Math.Abs(s.x), 1e-6f), ez = 0.01f / Math.Max(Math.Abs(s.z), 1e-6f);
+            float hx = size.x * 0.5f + ex, hz = size.z * 0.5f + ez;
+            foreach (var q in new[] { new Vector3(-hx, l.y, l.z), new Vector3(hx, l.y, l.z), new Vector3(l.x, l.y, -hz), new Vector3(l.x, l.y, hz) })
             {
-                var l = Local(p, t); var s = t.lossyScale;
-                float ex = 0.01f / Math.Max(Math.Abs(s.x), 1e-6f), ez = 0.01f / Math.Max(Math.Abs(s.z), 1e-6f);
-                float hx = size.x * 0.5f + ex, hz = size.z * 0.5f + ez;
-                foreach (var q in new[] { new Vector3(-hx, l.y, l.z), new Vector3(hx, l.y, l.z), new Vector3(l.x, l.y, -hz), new Vector3(l.x, l.y, hz) })
-                {
-                    var w = t.TransformPoint(q + center); w.y = p.y; exits.Add(w);
-                }
-                return;
+                var w = t.TransformPoint(q + center); w.y = p.y; exits.Add(w);
             }
-            var c = t.TransformPoint(center); var d = new Vector3(p.x - c.x, 0, p.z - c.z);
-            float m = d.magnitude; d = m < 1e-6f ? Vector3.right : d / m;
-            exits.Add(new Vector3(c.x, p.y, c.z) + d * (CircleRadius() + 0.01f));
         }
     }
 
     public class NavMeshAgent : Behaviour
     {
-        public float speed = 3.5f, angularSpeed = 120f, acceleration = 8f, stoppingDistance, radius = 0.5f, height = 2f, baseOffset;
-        public bool updateRotation = true, updatePosition = true, autoBraking = true, isStopped;
+        public float speed = 3.5f, stoppingDistance, radius = 0.5f, baseOffset;
+        public bool updateRotation = true, autoBraking = true, isStopped;
         public int agentTypeID, areaMask = -1;
-        Vector3[] route; int corner; bool onMesh; Vector3 _velocity, _destination;
+        Vector3[] route; int corner; bool onMesh; Vector3 _velocity;
 
         public bool hasPath => route != null;
         public bool pathPending => false;
@@ -173,7 +156,6 @@ namespace UnityEngine.AI
                 return r;
             }
         }
-        public Vector3 destination { get => route != null ? route[route.Length - 1] : _destination; set => SetDestination(value); }
 
         Vector3 NavPosition() { var p = transform.position; p.y -= baseOffset; return p; }
 
@@ -185,12 +167,6 @@ namespace UnityEngine.AI
         }
         internal override void EngineDisable() { base.EngineDisable(); route = null; _velocity = Vector3.zero; onMesh = false; }
 
-        public bool SetDestination(Vector3 target)
-        {
-            _destination = target;
-            var p = new NavMeshPath();
-            return CalculatePath(target, p) && SetPath(p);
-        }
         public bool CalculatePath(Vector3 targetPosition, NavMeshPath path)
         {
             if (!isOnNavMesh) { path.ClearCorners(); return false; }
@@ -200,7 +176,6 @@ namespace UnityEngine.AI
         {
             if (!isOnNavMesh || path == null || path.status != NavMeshPathStatus.PathComplete || path.points.Length == 0) return false;
             route = (Vector3[])path.points.Clone(); corner = route.Length > 1 ? 1 : 0;
-            _destination = route[route.Length - 1];
             return true;
         }
         public void ResetPath() { route = null; _velocity = Vector3.zero; }
@@ -226,7 +201,7 @@ namespace UnityEngine.AI
         void Tick(float dt, Terrain terrain, float terrainY)
         {
             if (route == null) { _velocity = Vector3.zero; return; }
-            if (isStopped || !updatePosition || dt <= 0f) { _velocity = Vector3.zero; return; }
+            if (isStopped || dt <= 0f) { _velocity = Vector3.zero; return; }
             var before = transform.position; var p = NavPosition();
             float step = speed * dt;
             while (step > 0f)

@@ -27,11 +27,6 @@ namespace UnityEngine
         public float GetFloat(string n) { var p = Find(n); return p == null ? 0 : p.kind == 0 ? p.v.x : p.f; }
         public Texture GetTexture(string n) { var p = Find(n); return p != null && p.kind == 2 ? p.t : null; }
         public void CopyFrom(RenderProps o) { items.Clear(); foreach (var p in o.items) items.Add(new Prop { name = p.name, kind = p.kind, v = p.v, f = p.f, t = p.t }); }
-        public static Vector4 V(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-        public static Color C(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
-        public static Color ToColor(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        static byte B(float x) => (byte)Math.Round(Math.Clamp(x, 0f, 1f) * 255f);
-        public static Color32 ToColor32(Color c) => new Color32(B(c.r), B(c.g), B(c.b), B(c.a));
     }
 
     public sealed class Shader : Object
@@ -111,8 +106,8 @@ namespace UnityEngine
         public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); if (value != null) foreach (var k in value) EnableKeyword(k); } }
         public void EnableKeyword(string k) { if (!keywords.Contains(k)) keywords.Add(k); }
         public bool IsKeywordEnabled(string k) => keywords.Contains(k);
-        public Color GetColor(string n) => RenderProps.C(props.GetVector(n));
-        public void SetColor(string n, Color c) => props.SetVector(n, RenderProps.V(c));
+        public Color GetColor(string n) => props.GetVector(n);
+        public void SetColor(string n, Color c) => props.SetVector(n, c);
         public float GetFloat(string n) => props.GetFloat(n);
         public void SetFloat(string n, float f) => props.SetFloat(n, f);
         public Vector4 GetVector(string n) => props.GetVector(n);
@@ -125,8 +120,8 @@ namespace UnityEngine
     {
         internal RenderProps props = new RenderProps();
         public void Clear() => props.items.Clear();
-        public void SetColor(string n, Color c) => props.SetVector(n, RenderProps.V(c));
-        public Color GetColor(string n) => RenderProps.C(props.GetVector(n));
+        public void SetColor(string n, Color c) => props.SetVector(n, c);
+        public Color GetColor(string n) => props.GetVector(n);
         public void SetFloat(string n, float f) => props.SetFloat(n, f);
         public float GetFloat(string n) => props.GetFloat(n);
         public void SetVector(string n, Vector4 v) => props.SetVector(n, v);
@@ -155,11 +150,6 @@ namespace UnityEngine
         {
             get => shared.Length > 0 ? Instance(0) : null;
             set { sharedMaterial = value; instances[0] = value; }
-        }
-        public Material[] materials
-        {
-            get { var r = new Material[shared.Length]; for (int i = 0; i < r.Length; i++) r[i] = Instance(i); return r; }
-            set { sharedMaterials = value; instances = (Material[])shared.Clone(); }
         }
         void Resize(int n) { Array.Resize(ref shared, n); Array.Resize(ref instances, n); }
         Material Instance(int i)
@@ -235,44 +225,20 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        Mesh owned;
-        public Mesh mesh
-        {
-            get
-            {
-                if (sharedMesh != null && !ReferenceEquals(owned, sharedMesh)) { sharedMesh = sharedMesh.Copy(); sharedMesh.name += " Instance"; owned = sharedMesh; }
-                return sharedMesh;
-            }
-            set { sharedMesh = value; owned = value; }
-        }
     }
 
     public sealed class Mesh : Object
     {
-        Vector3[] verts = new Vector3[0], norms = new Vector3[0];
+        Vector3[] verts = new Vector3[0];
         Vector2[][] uvs = new Vector2[8][];
         Color[] cols = new Color[0];
         int[][] subs = { new int[0] };
         Bounds box;
         public Mesh() { }
-        internal Mesh Copy()
-        {
-            var m = new Mesh { name = name, verts = (Vector3[])verts.Clone(), norms = (Vector3[])norms.Clone(), cols = (Color[])cols.Clone(), box = box };
-            for (int i = 0; i < uvs.Length; i++) m.uvs[i] = (Vector2[])uvs[i]?.Clone();
-            m.subs = new int[subs.Length][]; for (int i = 0; i < subs.Length; i++) m.subs[i] = (int[])subs[i].Clone();
-            return m;
-        }
         static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
         public Vector3[] vertices { get => Copy(verts); set { verts = Copy(value); RecalculateBounds(); } }
-        public Vector3[] normals { get => Copy(norms); set => norms = Copy(value); }
-        public Vector2[] uv { get => Copy(uvs[0]); set => uvs[0] = Copy(value); }
         public Vector2[] uv2 { get => Copy(uvs[1]); set => uvs[1] = Copy(value); }
         public Color[] colors { get => Copy(cols); set => cols = Copy(value); }
-        public Color32[] colors32
-        {
-            get { var r = new Color32[cols.Length]; for (int i = 0; i < r.Length; i++) r[i] = RenderProps.ToColor32(cols[i]); return r; }
-            set { cols = new Color[value?.Length ?? 0]; for (int i = 0; i < cols.Length; i++) cols[i] = RenderProps.ToColor(value[i]); }
-        }
         public int[] triangles
         {
             get { var all = new List<int>(); foreach (var s in subs) all.AddRange(s); return all.ToArray(); }
@@ -287,11 +253,10 @@ namespace UnityEngine
         public uint GetIndexCount(int submesh) => (uint)subs[submesh].Length;
         public Bounds bounds { get => box; set => box = value; }
         public void MarkDynamic() { }
-        public void Clear() { verts = new Vector3[0]; norms = new Vector3[0]; uvs = new Vector2[8][]; cols = new Color[0]; subs = new[] { new int[0] }; box = default; }
+        public void Clear() { verts = new Vector3[0]; uvs = new Vector2[8][]; cols = new Color[0]; subs = new[] { new int[0] }; box = default; }
         public void SetVertices(List<Vector3> inVertices) { verts = inVertices.ToArray(); RecalculateBounds(); }
         public void SetUVs(int channel, List<Vector2> inUVs) => uvs[channel] = inUVs.ToArray();
-        public void SetColors(List<Color32> inColors) => colors32 = inColors.ToArray();
-        public void SetColors(List<Color> inColors) => cols = inColors.ToArray();
+        public void SetColors(List<Color32> inColors) { cols = new Color[inColors.Count]; for (int i = 0; i < cols.Length; i++) cols[i] = inColors[i]; }
         public void SetTriangles(List<int> inTriangles, int submesh, bool calculateBounds = true) => SetTriangles(inTriangles.ToArray(), submesh, calculateBounds);
         public void SetTriangles(int[] inTriangles, int submesh, bool calculateBounds = true)
         {
@@ -310,9 +275,7 @@ namespace UnityEngine
         {
             var m = new Mesh { name = "Quad" };
             m.vertices = new[] { new Vector3(-.5f, -.5f, 0), new Vector3(.5f, -.5f, 0), new Vector3(-.5f, .5f, 0), new Vector3(.5f, .5f, 0) };
-            m.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
             m.triangles = new[] { 0, 3, 1, 3, 0, 2 };
-            var back = new Vector3(0, 0, -1); m.normals = new[] { back, back, back, back };
             return m;
         }
     }
