@@ -117,7 +117,6 @@ namespace UnityEngine
             int n = 0; while (!QuitRequested && n < maxFrames) { Step(); n++; }
             return n;
         }
-        public static void Run(float seconds) { int frames = Mathf.RoundToInt(seconds * 60); for (int i = 0; i < frames && !QuitRequested; i++) Step(); }
 
         static void LoadPending()
         {
