@@ -27,7 +27,7 @@ namespace SovereignStorm.Example
         static void Build(int mission)
         {
             var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.AddComponent<Camera>();
+            camera.AddComponent<Camera>().fieldOfView = 30;
             camera.AddComponent<AudioListener>();
             camera.AddComponent<RtsCamera>().focus = new Vector3(24, 0, 30);
 
@@ -68,9 +68,9 @@ namespace SovereignStorm.Example
             Structure("Vehicle depot", "depot", true, new Vector3(7, 0, 20));
             Structure("Reactor", "reactor", true, new Vector3(28, 0, 40));
             Structure("Command relay", "relay", true, new Vector3(12, 0, 32));
-            Structure("Enemy reactor", "reactor", false, new Vector3(70, 0, 84));
-            Structure("Enemy vehicle depot", "depot", false, new Vector3(56, 0, 86));
-            var relay = Structure("Enemy relay", "relay", false, mission == 1 ? flow.Objective + new Vector3(4, 0, 5) : new Vector3(70, 0, 72));
+            Structure("Enemy reactor", "reactor", false, new Vector3(80, 0, 64));
+            Structure("Enemy vehicle depot", "depot", false, new Vector3(62, 0, 76));
+            var relay = Structure("Enemy relay", "relay", false, mission == 1 ? flow.Objective + new Vector3(6, 0, -2) : new Vector3(70, 0, 72));
             relay.GetComponent<MissionStructure>().ObjectiveProtected = mission == 1;
 
             foreach (var p in new[] { new Vector3(22, 0, 26), new Vector3(25, 0, 26), new Vector3(22, 0, 29), new Vector3(25, 0, 29) }) Place(playerRifle, p);

@@ -220,8 +220,10 @@ public sealed partial class BattleSession : MonoBehaviour
         foreach (RtsUnit u in team) u.Stop();
 
         // A plain click picks one unit, a shift-click on a second adds it, and a shift-click on
-        // the first removes it again. Both units must be in the open view, clear of the HUD.
-        view.SetView(team[0].transform.position, 24f);
+        // the first removes it again. Both units must be in the open view, clear of the HUD, so
+        // the view is centred on a unit that has another of the team within 6 m.
+        RtsUnit framed = team.Find(u => team.Exists(o => o != u && Vector3.Distance(o.transform.position, u.transform.position) < 6f)) ?? team[0];
+        view.SetView(framed.transform.position, 24f);
         yield return null;
         List<RtsUnit> shown = team.FindAll(u => { Vector3 s = Camera.main.WorldToScreenPoint(u.GetComponentInChildren<Collider>().bounds.center); return s.z > 0 && s.x > 100 && s.x < 1600 && s.y > 200 && s.y < 950; });
         if (shown.Count > 1)

@@ -2,6 +2,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static SovereignStorm.Tests.Game;
@@ -114,6 +115,11 @@ namespace SovereignStorm.Tests
         {
             var game = new Game().Deploy();
             var rts = Camera.main.GetComponent<RtsCamera>();
+            // One wheel notch back zooms out 3 m once; the distance then holds.
+            float distance = rts.distance;
+            InputSystem.QueueStateEvent(game.mouse, new MouseState { position = new Vector2(960, 540), scroll = new Vector2(0, -120) }); game.Step();
+            game.Seconds(1); Assert.Equal(distance + 3, rts.distance, 1);
+            distance = rts.distance; game.Seconds(1); Assert.Equal(distance, rts.distance, 3);
             Vector3 start = rts.focus;
             game.Keys(Key.LeftArrow); game.Seconds(.5f); game.Keys();
             Assert.True((rts.focus - start).magnitude > .3f); Assert.True(rts.FootprintInsideMap());
@@ -129,7 +135,7 @@ namespace SovereignStorm.Tests
         [Fact]
         public void TacticalMapDrawsReliefAndAClickMovesTheCamera()
         {
-            var game = new Game().Deploy();
+            var game = new Game(1).Deploy();
             var relief = GUI.LastFrame.FirstOrDefault(i => i.texture && i.texture.name == "Tactical terrain relief");
             Assert.NotNull(relief);
             var outline = GUI.LastFrame.Where(i => i.color == new Color(.8f, .95f, 1, .85f)).ToArray();
@@ -141,6 +147,16 @@ namespace SovereignStorm.Tests
             game.Click(new Vector2(relief.rect.xMin + 4, Screen.height - relief.rect.yMax + 4));
             Assert.True(rts.focus.x < before.x - .3f || rts.focus.z < before.z - .3f);
             Assert.True(RtsOrders.OverHud(new Vector2(relief.rect.center.x, Screen.height - relief.rect.center.y)));
+            // A click on the north of the field brings the objective zone and its relay into view,
+            // and a right-click on the ground there sends the force into the zone.
+            var flow = game.Session.campaign; var relay = MissionStructure.Active.First(s => s.ObjectiveProtected);
+            game.Click(new Vector2(relief.rect.xMin + relief.rect.width * .55f, Screen.height - relief.rect.yMax + relief.rect.height * .8f));
+            Assert.True(rts.focus.z > 50);
+            Vector2 zone = Game.OnScreen(flow.Objective);
+            Assert.True(InView(zone) && !RtsOrders.OverHud(zone)); Assert.True(InView(Game.OnScreen(relay.GetComponent<Collider>().bounds.center)));
+            Quiet(); game.ClickButton("Select all");
+            game.Click(zone, MouseButton.Right); game.Seconds(18);
+            Assert.All(game.Orders.selected, u => Assert.True(Vector3.Distance(u.transform.position, flow.Objective) < 10));
         }
 
         [Fact]
