@@ -81,7 +81,7 @@ namespace UnityEngine.InputSystem
         public ButtonControl middleButton { get; }
 
         public override void MakeCurrent() => current = this;
-        internal override void EngineSavePrevious() { previous = state; state.delta = state.scroll = Vector2.zero; }
+        internal override void EngineSavePrevious() { previous = state; state.scroll = Vector2.zero; }
         internal override bool EngineAccepts(object s) => s is MouseState;
         internal override void EngineApply(object s) => state = (MouseState)s;
         internal override void EngineRemoved() { if (current == this) current = InputSystem.EngineLast<Mouse>(); }
@@ -186,7 +186,7 @@ namespace UnityEngine.InputSystem.LowLevel
 
     public struct MouseState : IInputStateTypeInfo
     {
-        public Vector2 position, delta, scroll;
+        public Vector2 position, scroll;
         public ushort buttons;
         public MouseState WithButton(MouseButton button, bool state = true)
         {
