@@ -96,7 +96,7 @@ namespace SovereignStorm
             if (point.x < 5f || point.x > 91f || point.z < 5f || point.z > 91f || !inMainBase)
                 return false;
             var terrain = Terrain.activeTerrain; if (!terrain) return false;
-            point.y = terrain.SampleHeight(point);
+            point.y = terrain.SampleHeight(point) + terrain.transform.position.y;
             // Require a genuinely flat NavMesh footprint.
             float min = point.y, max = point.y;
             // Nine samples spaced 3.5 apart cover the 7x7 footprint drawn by the outline.
@@ -104,7 +104,7 @@ namespace SovereignStorm
                 for (int z = -1; z <= 1; z++)
                 {
                     Vector3 corner = point + new Vector3(x * 3.5f, 0f, z * 3.5f);
-                    corner.y = terrain.SampleHeight(corner);
+                    corner.y = terrain.SampleHeight(corner) + terrain.transform.position.y;
                     min = Mathf.Min(min, corner.y);
                     max = Mathf.Max(max, corner.y);
                     // Checked inside the loop so a steep sample rejects the spot early. Heights
@@ -198,7 +198,7 @@ namespace SovereignStorm
                 footprint.sharedMaterial = ok ? session.selectionMaterial : session.tracerMaterial;
                 var corners = new[] { new Vector3(-3.5f,0,-3.5f), new Vector3(-3.5f,0,3.5f), new Vector3(3.5f,0,3.5f), new Vector3(3.5f,0,-3.5f) };
                 // Lifted 0.13 above the terrain so the outline draws on top of the ground.
-                for (int i=0;i<4;i++) { var c=center+corners[i]; c.y=Terrain.activeTerrain.SampleHeight(c)+.13f; footprint.SetPosition(i,c); }
+                for (int i=0;i<4;i++) { var c=center+corners[i]; c.y=Terrain.activeTerrain.SampleHeight(c)+Terrain.activeTerrain.transform.position.y+.13f; footprint.SetPosition(i,c); }
                 // A failed placement leaves the choice selected so the player can click again.
                 if (mouse.leftButton.wasPressedThisFrame) { pointerFrame = Time.frameCount; Construct(chosen, hit.point); }
             }

@@ -128,7 +128,7 @@ structureOutline.sharedMaterial=selectionMaterial;
 structureOutline.enabled=true;var b=selected.GetComponent<Collider>().bounds;var c=new[]{new Vector3(b.min.x,0,b.min.z),new Vector3(b.min.x,0,b.max.z),new Vector3(b.max.x,0,b.max.z),new Vector3(b.max.x,0,b.min.z)};
 // The outline is lifted 0.12 above the sampled ground. Without an active terrain, the structure's
 // own height is used.
-for(int i=0;i<4;i++){c[i].y=(Terrain.activeTerrain?Terrain.activeTerrain.SampleHeight(c[i]):selected.transform.position.y)+.12f;structureOutline.SetPosition(i,c[i]);}
+for(int i=0;i<4;i++){c[i].y=(Terrain.activeTerrain?Terrain.activeTerrain.SampleHeight(c[i])+Terrain.activeTerrain.transform.position.y:selected.transform.position.y)+.12f;structureOutline.SetPosition(i,c[i]);}
 // A property block recolours the outline without instancing its material.
 if(structureOutlineColor==null)structureOutlineColor=new MaterialPropertyBlock();
 structureOutlineColor.SetColor("_BaseColor",selected.ObjectiveProtected?new Color(1,.7f,.2f):(selected.PlayerOwned?new Color(.1f,.8f,1):new Color(1,.25f,.15f)));

@@ -90,9 +90,9 @@ namespace SovereignStorm{
    yield return new WaitForSeconds(1);
    // A missing GroundMarks makes this false rather than throwing.
    report.noMarksWhileStopped=marks&&report.boots==marks.BootCount&&report.treads==marks.TreadCount;
-   int beforeSamples=marks.TerrainVertexSamples;
-   marks.Place(new Vector3(48,0,35),Vector3.forward,true);yield return new WaitForSeconds(.2f);
-   report.additionalVertexSamples=marks.TerrainVertexSamples-beforeSamples;
+   int beforeSamples=marks?marks.TerrainVertexSamples:0;
+   if(marks)marks.Place(new Vector3(48,0,35),Vector3.forward,true);yield return new WaitForSeconds(.2f);
+   report.additionalVertexSamples=marks?marks.TerrainVertexSamples-beforeSamples:0;
    report.cachedProjectionReused=report.additionalVertexSamples==28;
    string directory=Application.dataPath+"/../QA/ground-marks-v30";Directory.CreateDirectory(directory);
    File.WriteAllText(directory+"/results.json",JsonUtility.ToJson(report,true));

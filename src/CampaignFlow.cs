@@ -72,7 +72,7 @@ namespace SovereignStorm {
                 float angle = i * Mathf.PI * 2 / 64;
                 Vector3 point = Objective + new Vector3(Mathf.Cos(angle) * 10, 0, Mathf.Sin(angle) * 10);
                 // Raised 0.08 above the sampled height so the line is not buried in the terrain.
-                point.y = Terrain.activeTerrain.SampleHeight(point) + 0.08f;
+                point.y = Terrain.activeTerrain.SampleHeight(point) + Terrain.activeTerrain.transform.position.y + 0.08f;
                 line.SetPosition(i, point);
             }
         }

@@ -126,7 +126,7 @@ namespace SovereignStorm
         Vector3 DefensiveRally()
         {
             Vector3 p = new(48, 0, 74);
-            if (Terrain.activeTerrain) p.y = Terrain.activeTerrain.SampleHeight(p);
+            if (Terrain.activeTerrain) p.y = Terrain.activeTerrain.SampleHeight(p) + Terrain.activeTerrain.transform.position.y;
             return p;
         }
 
@@ -174,7 +174,7 @@ namespace SovereignStorm
                 // Raiders spread across a line centred on the target. Three units land at -2.8, 0
                 // and +2.8.
                 Vector3 p = center + Vector3.right * ((i - (count - 1) * .5f) * 2.8f);
-                if (Terrain.activeTerrain) p.y = Terrain.activeTerrain.SampleHeight(p);
+                if (Terrain.activeTerrain) p.y = Terrain.activeTerrain.SampleHeight(p) + Terrain.activeTerrain.transform.position.y;
                 if (units[i].MoveTo(p, true)) { units[i].AutoEngage = true; LastRaid.Add(units[i]); }
             }
             // The raid counter only advances when some unit accepted its order, so a failed raid

@@ -49,7 +49,7 @@ namespace SovereignStorm
                     // is ever drawn at once.
                     for (int i = 0; i < mesh.subMeshCount; i++) r.allLodTriangles += mesh.GetIndexCount(i) / 3;
                     foreach (Material material in renderer.sharedMaterials)
-                        r.native4kMaterials &= material.shader.isSupported && material.GetTexture("_BaseMap").width == 4096 && material.GetTexture("_BumpMap").width == 4096;
+                        r.native4kMaterials &= material.shader.isSupported && material.GetTexture("_BaseMap") is { width: 4096 } && material.GetTexture("_BumpMap") is { width: 4096 };
                 }
                 Vector3 point = marker.body.bounds.center;
                 point.y = Terrain.activeTerrain.SampleHeight(point);
@@ -76,8 +76,8 @@ namespace SovereignStorm
             Vector3 oldPosition = unit.transform.position;
             bool warped = ends && unit.Agent.Warp(left.position);
             bool move = warped && unit.MoveTo(right.position, false);
-            float until = Time.time + 12;
-            while (Time.time < until && unit.HasDestination) yield return null;
+            float until = Time.realtimeSinceStartup + 12;
+            while (Time.realtimeSinceStartup < until && unit.HasDestination) yield return null;
             r.unitTraversesDetour = move && Vector3.ProjectOnPlane(unit.transform.position - right.position, Vector3.up).magnitude < 1;
             unit.Stop();
             unit.Agent.Warp(oldPosition);

@@ -61,7 +61,7 @@ namespace SovereignStorm
             // footprint the next pass measures.
             for(int i=0;i<3;i++)
             {
-                if(Terrain.activeTerrain)focus.y=Terrain.activeTerrain.SampleHeight(focus)+1.5f;
+                if(Terrain.activeTerrain)focus.y=Terrain.activeTerrain.SampleHeight(focus)+Terrain.activeTerrain.transform.position.y+1.5f;
                 Pose();if(!Footprint(out var min,out var max))return;
                 var span=max-min;
                 // A fit below 1 means the footprint is wider than the map less a margin. For

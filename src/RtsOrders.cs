@@ -118,7 +118,7 @@ namespace SovereignStorm
                 // sits 2.8 left and 1.4 behind the goal, and slot 4 sits 1.4 ahead.
                 Vector3 p = goal + right * ((i % columns - (columns - 1) * .5f) * spacing) + dir * ((i / columns - (rows - 1) * .5f) * spacing);
                 // Slot height follows the terrain so agents get reachable points.
-                if (Terrain.activeTerrain) p.y = Terrain.activeTerrain.SampleHeight(p);
+                if (Terrain.activeTerrain) p.y = Terrain.activeTerrain.SampleHeight(p) + Terrain.activeTerrain.transform.position.y;
                 int best = 0; float bestDistance = float.PositiveInfinity;
                 // Each slot greedily takes the nearest unit not yet placed, and that unit is
                 // removed from the pool, so no unit gets two slots.

@@ -59,7 +59,7 @@ namespace SovereignStorm
                 // Offsets the agent so it rests on the terrain surface rather than the navmesh
                 // height.
                 if (Terrain.activeTerrain) Agent.baseOffset = Terrain.activeTerrain.SampleHeight(nav.position)
-                                                             - nav.position.y;
+                                                             + Terrain.activeTerrain.transform.position.y - nav.position.y;
                 Agent.enabled = true;
             }
             else Debug.LogError("Unit has no navigable spawn: " + name);

@@ -59,6 +59,12 @@ namespace SovereignStorm.Tests
             Assert.True(game.Session.GetComponents<AudioSource>()[0].isPlaying);
             Assert.True(recruit.vehicle && recruit.playerControlled);
             Assert.True(Vector3.ProjectOnPlane(recruit.transform.position - game.Session.rally, Vector3.up).magnitude < 5);
+            // On ground raised 3 above the world origin, a recruit stands on it and takes orders.
+            Terrain.activeTerrain.transform.position = Vector3.up * 3; before = RtsUnit.Active.ToArray();
+            game.ClickButton("Battle tank"); game.Seconds(6.2f);
+            recruit = Assert.Single(RtsUnit.Active.Except(before));
+            Assert.Equal(Terrain.activeTerrain.SampleHeight(recruit.transform.position) + 3, recruit.transform.position.y, 2);
+            game.Orders.SelectAll(); game.Orders.MoveFormation(new Vector3(48, 0, 30)); Assert.True(recruit.HasDestination);
         }
 
         [Fact]
@@ -140,6 +146,8 @@ namespace SovereignStorm.Tests
         {
             var game = new Game().Deploy(); Quiet();
             var director = game.Session.GetComponent<EnemyDirector>(); director.raidWarmup = 1000;
+            // On raised ground the rally point must still be reachable.
+            Terrain.activeTerrain.transform.position = Vector3.up * 3;
             var known = RtsUnit.Active.ToList(); var trained = new System.Collections.Generic.List<RtsUnit>();
             for (int i = 0; i < 150 * 60 && trained.Count < 3; i++)
             {

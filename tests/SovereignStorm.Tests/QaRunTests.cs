@@ -1,6 +1,8 @@
 // One test per QA switch: the built example runs it to its end in a folder of its own, and the
 // report's fields that the game's own logic decides (not the art checks) must hold.
+using System.IO;
 using System.Text.Json;
+using UnityEngine;
 using Xunit;
 
 namespace SovereignStorm.Tests
@@ -32,5 +34,24 @@ namespace SovereignStorm.Tests
         [InlineData("shoreline-v14/results.json", "-campaign-qa -mission 2 -shoreline-review", "fineSettingApplied heightPreserved cameraRestored settingsRestored frameBudget highResolution terrainDimensions")]
         [InlineData("water-v15/results.json", "-campaign-qa -mission 2 -water-review", "noWaterCollider edgeTransparent deepOpaque geometryMatchesDepth stateRestored frameBudget")]
         public void QaSwitchRunsToItsReport(string report, string switches, string fields) => True(Game.RunQa(report, switches.Split(' ')), fields);
+
+        [Fact]
+        public void LandmarkReviewReportsAMaterialWithoutItsBaseMapAndFinishesWhilePaused()
+        {
+            var game = new Game().Deploy(); Game.Quiet();
+            string path = Path.Combine(Application.dataPath, "..", "QA", "landmarks-v27-0", "results.json");
+            var landmark = Object.FindObjectsByType<EnvironmentLandmark>(FindObjectsSortMode.None)[0];
+            landmark.GetComponentInChildren<MeshRenderer>().sharedMaterial.SetTexture("_BaseMap", null);
+            foreach (bool paused in new[] { false, true })
+            {
+                if (File.Exists(path)) File.Delete(path);
+                if (paused) game.Session.Pause();
+                game.Session.StartCoroutine(EnvironmentReviewV27.Run());
+                for (int i = 0; i < 60 * 60 && !File.Exists(path); i++) game.Step();
+                var report = JsonDocument.Parse(File.ReadAllText(path)).RootElement;
+                Assert.False(report.GetProperty("native4kMaterials").GetBoolean());
+                Assert.Equal(!paused, report.GetProperty("unitTraversesDetour").GetBoolean());
+            }
+        }
     }
 }

@@ -55,6 +55,10 @@ namespace SovereignStorm.Tests
             Assert.False(bases.CanConstruct(1, new Vector3(20, 0, 55), out _));
             Assert.False(bases.CanConstruct(1, Structure("depot", true).transform.position + Vector3.right * 3, out _));
             Assert.False(bases.CanConstruct(3, new Vector3(18, 0, 12), out _));
+            Terrain.activeTerrain.transform.position = Vector3.up * 3;
+            Assert.True(bases.CanConstruct(1, new Vector3(18, 0, 12), out snapped));
+            Assert.Equal(Terrain.activeTerrain.SampleHeight(snapped) + 3, snapped.y, 3);
+            Terrain.activeTerrain.transform.position = Vector3.zero;
             game.Session.TrySpend(game.Session.Credits - 100);
             Assert.False(bases.CanConstruct(1, new Vector3(18, 0, 12), out _));
             Assert.False(bases.Construct(1, new Vector3(18, 0, 12))); Assert.Equal(100, game.Session.Credits);
