@@ -1,5 +1,6 @@
 // One test per QA switch: the built example runs it to its end in a folder of its own, and the
-// report's fields that the game's own logic decides (not the art checks) must hold.
+// report's fields that the game's own logic decides (not the art checks) must hold. The landmark
+// review also runs in this process, paused and with a material missing its texture.
 using System.IO;
 using System.Text.Json;
 using UnityEngine;
