@@ -109,12 +109,12 @@ namespace SovereignStorm
             yield return new WaitForSeconds(6);
             report.factoryLossStopsIncomeAndTraining = !director.Online && director.IncomePerTick == 0 && !director.Training &&
                 director.Spawned == count && director.Credits == credits;
-            var cameraA = Camera.main;
-            cameraA.GetComponent<RtsCamera>().enabled = false;
+            var camera = Camera.main;
+            camera.GetComponent<RtsCamera>().enabled = false;
             var battlefieldView = Quaternion.Euler(42, 35, 0);
             // Places the camera 22 units back along the view direction and 1 unit up, so the
             // destroyed structure sits in the centre of the frame.
-            cameraA.transform.SetPositionAndRotation(beforePosition + Vector3.up * 1f - battlefieldView * Vector3.forward * 22f, battlefieldView);
+            camera.transform.SetPositionAndRotation(beforePosition + Vector3.up * 1f - battlefieldView * Vector3.forward * 22f, battlefieldView);
             ScreenCapture.CaptureScreenshot(qa + "/factory-destroyed.png");
             // The screenshot is written at the end of the frame, so one frame passes before the
             // camera can move again.
@@ -139,7 +139,7 @@ namespace SovereignStorm
                 var center = Vector3.zero;
                 foreach (var attacker in director.LastRaid) center += attacker.transform.position;
                 center /= director.LastRaid.Count;
-                cameraA.transform.SetPositionAndRotation(center + Vector3.up - battlefieldView * Vector3.forward * 24f, battlefieldView);
+                camera.transform.SetPositionAndRotation(center + Vector3.up - battlefieldView * Vector3.forward * 24f, battlefieldView);
             }
             ScreenCapture.CaptureScreenshot(qa + "/raid-in-game.png");
             yield return new WaitForSeconds(0.2f);

@@ -77,16 +77,16 @@ namespace SovereignStorm {
             if (flow.mission == 2 && System.Array.IndexOf(args, "-shoreline-review") >= 0) yield return ShorelineReviewV14.Run();
             if (flow.mission == 2 && System.Array.IndexOf(args, "-water-review") >= 0) yield return WaterReviewV15.Run();
             // First throws if no player-controlled non-vehicle unit exists.
-            RtsUnit unit2 = RtsUnit.Active.First(x => x.playerControlled && !x.vehicle);
-            Vector3 start = unit2.transform.position;
+            RtsUnit walker = RtsUnit.Active.First(x => x.playerControlled && !x.vehicle);
+            Vector3 start = walker.transform.position;
             Vector3 destination = flow.mission == 0 ? new Vector3(48, 4, 68) : flow.Objective;
             destination.y = Terrain.activeTerrain.SampleHeight(destination);
-            report.routeComplete = unit2.MoveTo(destination, false);
+            report.routeComplete = walker.MoveTo(destination, false);
             // Waits at most 32 s of game time, or until the unit clears its destination.
-            float until = Time.time + 32f; while (Time.time < until && unit2.HasDestination) yield return null;
-            report.distance = Vector3.Distance(start, unit2.transform.position);
+            float until = Time.time + 32f; while (Time.time < until && walker.HasDestination) yield return null;
+            report.distance = Vector3.Distance(start, walker.transform.position);
             // Compares horizontal distance only, so terrain height does not fail arrival.
-            report.routeTraversed = Vector3.ProjectOnPlane(unit2.transform.position - destination, Vector3.up).magnitude < 2f;
+            report.routeTraversed = Vector3.ProjectOnPlane(walker.transform.position - destination, Vector3.up).magnitude < 2f;
             if (flow.mission > 0) {
                 report.objectiveBlocksPrematureVictory = !session.Finished;
                 RtsUnit[] enemies = RtsUnit.Active.Where(u => !u.playerControlled).ToArray();

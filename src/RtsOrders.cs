@@ -18,14 +18,14 @@ namespace SovereignStorm
         {
             if (BattleSession.Instance && BattleSession.Instance.orders && BattleSession.Instance.orders.SelectedStructure)
             {
-                float hs = Screen.width / 1600f; if (position.x >= 940f * hs && position.y >= 110f * hs && position.y <= 260f * hs) return true;
+                float hudScale = Screen.width / 1600f; if (position.x >= 940f * hudScale && position.y >= 110f * hudScale && position.y <= 260f * hudScale) return true;
             }
             // Layout is scaled from a 1600-pixel-wide reference. Mouse y counts from the bottom,
-            // so yy flips it to count from the top, as the panels do.
-            float sc = Screen.width / 1600f; float x = position.x / sc, yy = (Screen.height - position.y) / sc;
+            // so y flips it to count from the top, as the panels do.
+            float scale = Screen.width / 1600f; float x = position.x / scale, y = (Screen.height - position.y) / scale;
             BaseManager b = BattleSession.Instance ? BattleSession.Instance.Base : null;
-            if (b && x < 330f && yy > 80f && yy < (b.PanelOpen ? 475f : 174f)) return true;
-            return position.y > Screen.height - 64f * sc || position.y < 110f * sc || BattleSession.OverTacticalPanel(new Vector2(x, yy));
+            if (b && x < 330f && y > 80f && y < (b.PanelOpen ? 475f : 174f)) return true;
+            return position.y > Screen.height - 64f * scale || position.y < 110f * scale || BattleSession.OverTacticalPanel(new Vector2(x, y));
         }
 
         void Awake() { if (!view) view = Camera.main; }
@@ -55,9 +55,9 @@ namespace SovereignStorm
                 if (attackMoveArmed)
                 {
                     attackMoveArmed = false;
-                    if (!OverHud(p) && Physics.Raycast(view.ScreenPointToRay(p), out RaycastHit ai, 300, groundMask))
+                    if (!OverHud(p) && Physics.Raycast(view.ScreenPointToRay(p), out RaycastHit destinationHit, 300, groundMask))
                     {
-                        int moving = MoveFormation(ai.point, true);
+                        int moving = MoveFormation(destinationHit.point, true);
                         Feedback = $"Attack-move ordered: {moving}/{selected.Count}";
                         BattleSession.Instance.CommandSound(moving > 0);
                     }
@@ -88,8 +88,8 @@ namespace SovereignStorm
             {
                 attackMoveArmed = false;
                 Ray ray = view.ScreenPointToRay(p);
-                RtsUnit enemyUnit = Physics.Raycast(ray, out RaycastHit ah, 300) ? ah.collider.GetComponentInParent<RtsUnit>() : null;
-                MissionStructure enemyBuilding = Physics.Raycast(ray, out RaycastHit bh, 300) ? bh.collider.GetComponentInParent<MissionStructure>() : null;
+                RtsUnit enemyUnit = Physics.Raycast(ray, out RaycastHit unitHit, 300) ? unitHit.collider.GetComponentInParent<RtsUnit>() : null;
+                MissionStructure enemyBuilding = Physics.Raycast(ray, out RaycastHit structureHit, 300) ? structureHit.collider.GetComponentInParent<MissionStructure>() : null;
                 // An enemy unit takes priority over a building, then the ground.
                 if (enemyUnit && !enemyUnit.playerControlled) { foreach (RtsUnit u in selected) u.Attack(enemyUnit); Feedback = "Engaging marked target"; }
                 else if (enemyBuilding && !enemyBuilding.PlayerOwned) { if (enemyBuilding.CanBeAttackedBy(true)) { foreach (RtsUnit u in selected) u.Attack(enemyBuilding); Feedback = "Attacking enemy " + enemyBuilding.DisplayName; BattleSession.Instance.CommandSound(true); } else { Feedback = "Protected archive / occupy the objective zone"; BattleSession.Instance.CommandSound(false); } }

@@ -14,9 +14,9 @@ public static class ShorelineReviewV14{
  }
  public static IEnumerator Run(){
   // Copied so heights can be compared after the captures.
-  var t=Terrain.activeTerrain;var d=t.terrainData;var h=d.GetHeights(0,0,d.heightmapResolution,d.heightmapResolution);
+  var t=Terrain.activeTerrain;var d=t.terrainData;var heights=d.GetHeights(0,0,d.heightmapResolution,d.heightmapResolution);
   var cam=Camera.main;var control=cam.GetComponent<RtsCamera>();var pos=cam.transform.position;var rot=cam.transform.rotation;
-  bool en=control.enabled;float old=t.heightmapPixelError;
+  bool enabled=control.enabled;float old=t.heightmapPixelError;
   var report=new Report{
    baselinePixelError=3f,finePixelError=.1f,
    highResolution=d.heightmapResolution==257,
@@ -62,14 +62,14 @@ public static class ShorelineReviewV14{
   finally{
    // Restores the pixel error and the camera whenever the try block exits.
    t.heightmapPixelError=old;t.Flush();
-   cam.transform.SetPositionAndRotation(pos,rot);control.enabled=en;
+   cam.transform.SetPositionAndRotation(pos,rot);control.enabled=enabled;
   }
   report.settingsRestored=Mathf.Abs(t.heightmapPixelError-old)<.001f;
-  report.cameraRestored=control.enabled==en&&Vector3.Distance(cam.transform.position,pos)<.001f&&
+  report.cameraRestored=control.enabled==enabled&&Vector3.Distance(cam.transform.position,pos)<.001f&&
                         Quaternion.Angle(cam.transform.rotation,rot)<.001f;
   var after=d.GetHeights(0,0,d.heightmapResolution,d.heightmapResolution);
   report.heightPreserved=true;
-  for(int z=0;z<h.GetLength(0);z++)for(int x=0;x<h.GetLength(1);x++)report.heightPreserved&=h[z,x]==after[z,x];
+  for(int z=0;z<heights.GetLength(0);z++)for(int x=0;x<heights.GetLength(1);x++)report.heightPreserved&=heights[z,x]==after[z,x];
   File.WriteAllText(dir+"/results.json",JsonUtility.ToJson(report,true));
  }
 }
