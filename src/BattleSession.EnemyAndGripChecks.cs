@@ -164,7 +164,7 @@ namespace SovereignStorm
 
         // Confirms that the visible hands remain on the visible weapon while firing, and that the
         // weapon layer leaves the running pose untouched.
-        System.Collections.IEnumerator GripChecks()
+        IEnumerator GripChecks()
         {
             yield return new WaitForSeconds(1);
             foreach (var u in RtsUnit.Active) { u.AutoEngage = false; u.Stop(); }

@@ -2,7 +2,7 @@ namespace SovereignStorm{
  using UnityEngine; using UnityEngine.AI; using UnityEngine.InputSystem.UI; using UnityEngine.EventSystems; using UnityEngine.SceneManagement;
  using System.Collections; using System.Collections.Generic; using UnityEngine.UI; using System.IO; using System.Linq;
  public sealed partial class BattleSession:MonoBehaviour{
-  System.Collections.IEnumerator EffectsChecks(){
+  IEnumerator EffectsChecks(){
    yield return new WaitForSeconds(1);
    // Stopping units and turning off auto-engage keeps combat from changing the staged state.
    foreach(var u in RtsUnit.Active){u.AutoEngage=false;u.Stop();}

@@ -22,24 +22,24 @@ namespace SovereignStorm
                 {
                     // First throws if a faction has no unit of that tier, which ends the whole
                     // capture.
-                    var u = RtsUnit.Active.First((RtsUnit unit) => unit.playerControlled == friendly && unit.vehicle == tank);
-                    var target = RtsUnit.Active.First((RtsUnit unit) => unit.playerControlled != friendly);
+                    var u = RtsUnit.Active.First(unit => unit.playerControlled == friendly && unit.vehicle == tank);
+                    var target = RtsUnit.Active.First(unit => unit.playerControlled != friendly);
                     // The modulo reads file before ++file, so bystanders fill a grid. For example,
                     // file 2 lands at (18, 8), and file 5 already starts the next row at (30, 13).
-                    int file = 0; foreach (var bystander in RtsUnit.Active.Where((RtsUnit unit) => unit != u && unit != target)) PlaceForTest(bystander, new Vector3(10 + file % 6 * 4, 0, 8 + (++file) / 6 * 5));
+                    int file = 0; foreach (var bystander in RtsUnit.Active.Where(unit => unit != u && unit != target)) PlaceForTest(bystander, new Vector3(10 + file % 6 * 4, 0, 8 + (++file) / 6 * 5));
                     // Keeps the target alive through the firing window and the extra shot fired
                     // for the pause check.
                     target.health = 10000f;
                     PlaceForTest(u, new Vector3(40, 0, 25)); PlaceForTest(target, new Vector3(40, 0, 32)); u.visualRoot.rotation = Quaternion.identity; u.Stop(); target.Stop();
                     yield return new WaitForSeconds(1f);
-                    var weapon = u.visualRoot.GetComponentsInChildren<Transform>().First((Transform t) => t.name == (tank ? "Turret" : "WeaponMount"));
+                    var weapon = u.visualRoot.GetComponentsInChildren<Transform>().First(t => t.name == (tank ? "Turret" : "WeaponMount"));
                     // The rest pose is read after the one-second settle and before any shot.
                     var rest = weapon.localPosition;
                     var row = new RecoilUnitReport { unit = u.name, layerAssigned = u.animator.GetLayerIndex("Weapon") >= 0 };
                     float health = target.health; int before = u.ShotsFired, expected = before; bool previous = false; float lastShot = -100f; int expectedShots = 0;
-                    // The one-element array only scopes the camera variables. RtsCamera is
+                    // The block only scopes the camera variables. RtsCamera is
                     // disabled so it does not move the camera back.
-                    foreach (var camera0 in new[] { Camera.main }) { camera0.GetComponent<RtsCamera>().enabled = false; var rotation0 = Quaternion.Euler(30, 55, 0); camera0.transform.SetPositionAndRotation(u.transform.position + Vector3.up * (tank ? 1f : 1.2f) - rotation0 * Vector3.forward * (tank ? 6f : 3.5f), rotation0); }
+                    { var camera = Camera.main; camera.GetComponent<RtsCamera>().enabled = false; var rotation = Quaternion.Euler(30, 55, 0); camera.transform.SetPositionAndRotation(u.transform.position + Vector3.up * (tank ? 1f : 1.2f) - rotation * Vector3.forward * (tank ? 6f : 3.5f), rotation); }
                     bool image = false; u.Attack(target);
                     for (float end = Time.time + 4.3f; Time.time < end; )
                     {
@@ -77,7 +77,7 @@ namespace SovereignStorm
                     // follow.
                     Vector3 paused = weapon.localPosition; yield return new WaitForSecondsRealtime(.25f); row.pauseFreezesRecoil = weapon.parent.TransformVector(paused - weapon.localPosition).magnitude < .0001f; Pause(); u.Stop();
                     yield return new WaitForSeconds(.5f);
-                    foreach (var camera0 in new[] { Camera.main }) { camera0.GetComponent<RtsCamera>().enabled = false; var rotation0 = Quaternion.Euler(30, 55, 0); camera0.transform.SetPositionAndRotation(u.transform.position + Vector3.up * (tank ? 1f : 1.2f) - rotation0 * Vector3.forward * (tank ? 6f : 3.5f), rotation0); }
+                    { var camera = Camera.main; camera.GetComponent<RtsCamera>().enabled = false; var rotation = Quaternion.Euler(30, 55, 0); camera.transform.SetPositionAndRotation(u.transform.position + Vector3.up * (tank ? 1f : 1.2f) - rotation * Vector3.forward * (tank ? 6f : 3.5f), rotation); }
                     ScreenCapture.CaptureScreenshot(directory + "/" + (friendly ? "usa" : "russia") + "-" + (tank ? "tank" : "rifle") + ".png"); yield return new WaitForSeconds(.15f);
                     report.units.Add(row);
                 }
@@ -98,11 +98,11 @@ namespace SovereignStorm
             foreach (var stray in RtsUnit.Active) { stray.AutoEngage = false; stray.Stop(); }
             var report = new StructureReport();
             var directory = Application.dataPath + "/../QA/structures-v11"; Directory.CreateDirectory(directory);
-            var rifle = RtsUnit.Active.First((RtsUnit unit) => unit.playerControlled && !unit.vehicle);
-            var enemyTank = RtsUnit.Active.First((RtsUnit unit) => !unit.playerControlled && unit.vehicle);
-            var friendlyArchive = MissionStructure.Active.First((MissionStructure structure) => structure.role.Contains("relay") && structure.PlayerOwned);
-            var powerPlant = MissionStructure.Active.First((MissionStructure structure) => structure.role.Contains("reactor"));
-            var enemyArchive = MissionStructure.Active.First((MissionStructure structure) => structure.role.Contains("relay") && !structure.PlayerOwned);
+            var rifle = RtsUnit.Active.First(unit => unit.playerControlled && !unit.vehicle);
+            var enemyTank = RtsUnit.Active.First(unit => !unit.playerControlled && unit.vehicle);
+            var friendlyArchive = MissionStructure.Active.First(structure => structure.role.Contains("relay") && structure.PlayerOwned);
+            var powerPlant = MissionStructure.Active.First(structure => structure.role.Contains("reactor"));
+            var enemyArchive = MissionStructure.Active.First(structure => structure.role.Contains("relay") && !structure.PlayerOwned);
             // Same grid as the recoil pass, with rows 4 m apart starting at z 7.
             int index = 0; foreach (var unit in RtsUnit.Active.Where(unit => unit != rifle && unit != enemyTank)) PlaceForTest(unit, new Vector3(10 + index % 6 * 4, 0, 7 + (++index) / 6 * 4));
             // The rifle is 8.5 m along +x from the archive and faces -x toward it.
@@ -120,7 +120,7 @@ namespace SovereignStorm
             // secondRejected holds the second TryRepair result, which must be false. Credits must
             // fall by exactly one RepairCost.
             friendlyArchive.gameObject.SetActive(false); powerPlant.ReceiveDamage(150); health = powerPlant.health; report.repairCost = powerPlant.RepairCost; credits = Credits; bool firstRepair = powerPlant.TryRepair(); bool secondRejected = powerPlant.TryRepair(); report.repairChargedOnce = firstRepair && !secondRejected && Credits == credits - report.repairCost; yield return new WaitForSeconds(1f); report.repairHealsOverTime = powerPlant.health > health && powerPlant.health < powerPlant.maxHealth && powerPlant.Repairing;
-            orders.InspectStructure(powerPlant); foreach (var camera0 in new[] { Camera.main }) { camera0.GetComponent<RtsCamera>().enabled = false; var rotation0 = Quaternion.Euler(42, 35, 0); camera0.transform.SetPositionAndRotation(powerPlant.transform.position + Vector3.up * 1.5f - rotation0 * Vector3.forward * 19f, rotation0); } ScreenCapture.CaptureScreenshot(directory + "/repair-in-game.png"); yield return null;
+            orders.InspectStructure(powerPlant); { var camera = Camera.main; camera.GetComponent<RtsCamera>().enabled = false; var rotation = Quaternion.Euler(42, 35, 0); camera.transform.SetPositionAndRotation(powerPlant.transform.position + Vector3.up * 1.5f - rotation * Vector3.forward * 19f, rotation); } ScreenCapture.CaptureScreenshot(directory + "/repair-in-game.png"); yield return null;
             Pause(); yield return new WaitForEndOfFrame(); health = powerPlant.health; float progress = powerPlant.RepairProgress; yield return new WaitForSecondsRealtime(.35f); report.repairPauseDrift = Mathf.Abs(health - powerPlant.health); report.pauseFreezesRepair = report.repairPauseDrift < .001f && Mathf.Abs(progress - powerPlant.RepairProgress) < .001f;
             Pause(); yield return new WaitForSeconds(5.4f); report.repairedHealth = powerPlant.health; report.repairCompletes = !powerPlant.Repairing && Mathf.Abs(powerPlant.health - powerPlant.maxHealth) < .01f;
             // Repair starts after 120 damage, then 50 more lands 0.8 s in. Completion must stop at
@@ -151,7 +151,7 @@ namespace SovereignStorm
             report.wreckPoolBounded = Presentation.DestructionsPresented >= 3 && Presentation.WreckCount <= Presentation.WreckCapacity && Presentation.Allocated <= Presentation.Capacity;
             // RtsCamera was disabled at the repair screenshot and is not re-enabled, so only the
             // transform is set here.
-            foreach (var camera0 in new[] { Camera.main }) { var rotation0 = Quaternion.Euler(42, 35, 0); camera0.transform.SetPositionAndRotation(center + Vector3.up - rotation0 * Vector3.forward * 19f, rotation0); } ScreenCapture.CaptureScreenshot(directory + "/former-footprint-walkable.png");
+            { var camera = Camera.main; var rotation = Quaternion.Euler(42, 35, 0); camera.transform.SetPositionAndRotation(center + Vector3.up - rotation * Vector3.forward * 19f, rotation); } ScreenCapture.CaptureScreenshot(directory + "/former-footprint-walkable.png");
             File.WriteAllText(directory + "/results.json", JsonUtility.ToJson(report, true));
             yield return new WaitForSeconds(.4f); Application.Quit();
         }

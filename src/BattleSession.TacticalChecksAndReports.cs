@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;
@@ -43,7 +44,7 @@ public sealed partial class BattleSession : MonoBehaviour
             // RtsUnit.Active is empty. A unit with no skinned renderer, or with fewer than two
             // distinct shared materials, fails it.
             result.materialsRestored &= mesh && mesh.sharedMaterials.Length > 1
-                && System.Linq.Enumerable.Count(System.Linq.Enumerable.Distinct(mesh.sharedMaterials)) > 1;
+                && mesh.sharedMaterials.Distinct().Count() > 1;
             // The muzzle must sit within 5 units of the unit root and more than 0.4 above it.
             result.muzzleAnchorsValid &= model.muzzle
                 && Vector3.Distance(model.muzzle.position, model.transform.position) < 5f

@@ -85,12 +85,11 @@ namespace SovereignStorm
             Camera camera = Camera.main;
             RtsCamera control = camera.GetComponent<RtsCamera>();
             Vector3 focus = control.focus; float distance = control.distance; bool enabled = control.enabled;
-            int[] views = Enumerable.Range(0, markers.Length).ToArray();
-            for (int i = 0; i < views.Length; i++)
+            for (int i = 0; i < markers.Length; i++)
             {
                 // The controller is disabled so it cannot override the camera placement.
                 control.enabled = false;
-                Bounds landmark = markers[views[i]].body.bounds;
+                Bounds landmark = markers[i].body.bounds;
                 Quaternion look = Quaternion.Euler(42, i == 1 ? 125 : 35, 0);
                 // Distance is 2.8 × the bounds diagonal, clamped to 4–16. A diagonal of 3 gives
                 // 8.4, and a diagonal of 10 gives 16.
