@@ -8,7 +8,7 @@ namespace SovereignStorm
 {
     public sealed partial class BattleSession : MonoBehaviour
     {
-        // Verifies the v11 enemy front: economy, power, production, army cap and raids.
+        // Verifies the enemy front: economy, power, production, army cap and raids.
         IEnumerator EnemyChecks()
         {
             // Waits before reading any state so the units, structures and director are set up
