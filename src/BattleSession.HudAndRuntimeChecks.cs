@@ -170,7 +170,7 @@ float light=.82f+.22f*Vector3.Dot(normal,new Vector3(-.6f,.65f,-.45f));Color sho
 // halfway.
 Color baseColor=Color.Lerp(shore,high,Mathf.Clamp01(height/8));Color water=new Color(.09f,.25f,.33f);
 // Water shading below .55 is applied only in mission 2.
-pixels[y*n+x]=(Color32)(denied&&height<.55f?water:baseColor*new Color(light,light,light,1));}
+pixels[y*n+x]=denied&&height<.55f?water:baseColor*new Color(light,light,light,1);}
 tacticalRelief=new Texture2D(n,n,TextureFormat.RGBA32,false){name="Tactical terrain relief",wrapMode=TextureWrapMode.Clamp,filterMode=FilterMode.Bilinear};
 // The second argument frees the CPU copy, so the pixels can't be read back afterwards.
 tacticalRelief.SetPixels32(pixels);tacticalRelief.Apply(false,true);}
